@@ -287,45 +287,6 @@ namespace Communications
 			}
 		}
 
-		/// <summary>
-		/// Judge whether the target lower TOP file conforms
-		/// </summary>
-		/// <param name="t2fFilePath">TOP file path</param>
-		/// <param name="znvVersion">Main program version. 0:Current target(Default),2:Old HG Series,3:New LDR Series</param>
-		/// <returns>true:comply with；false:Or not</returns>
-		private bool IsSupportProject(string t2fFilePath, byte znvVersion = 0)
-		{
-			byte seriesCode = 0;
-			using (var fs = new FileStream(t2fFilePath, FileMode.Open, FileAccess.Read))
-			using (var reader = new BinaryReader(fs))
-			{
-				//Acquired project series code
-				if (!Helper.IsLinuxSeries)
-				{
-					if (znvVersion == 2 || znvVersion == 3)
-					{
-						var reqData = reader.ReadBytes(8);
-						Helper.DecodeMethod(0, reqData.Length, ref reqData);
-						seriesCode = reqData[7];
-					}
-					else
-					{
-						fs.Seek(0x07, SeekOrigin.Begin);        //Designated series code address
-						seriesCode = reader.ReadByte();
-					}
-				}
-				else
-				{
-					var reqData = reader.ReadBytes(8);
-					Helper.DecodeMethod(0, reqData.Length, ref reqData);
-					seriesCode = reqData[7];
-				}
-			}
-			//Determine whether the project currently connected is the running project
-			if (seriesCode != 4) return false;
-			return true;
-		}
-
 		public bool IsUseReadVersionOfCommunicationDriver(PDSystemInfo system)
 		{
 			if (Convert.ToDecimal(system.SystemVersion) < 4.35m)

@@ -177,6 +177,9 @@ namespace Communications
                 case USBConnection connection:
                     connectionType = ConnectionType.USB;
                     break;
+                case BluetoothConnection connection:
+                    connectionType = ConnectionType.Bluetooth;
+                    break;
                 default:
                     break;
             }

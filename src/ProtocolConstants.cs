@@ -86,6 +86,10 @@ namespace Communications
         FT2J_7U = 0x90,
         HG1J_4F = 0x81,
         FT1J_4F = 0x91,
+        HG4G = 0x40,
+        HG4G_V = 0x41,
+        HG2G_5TE = 0x42,
+        HG1GE = 0x43,
         Unknown = 0xFF
     }
 
@@ -303,7 +307,21 @@ namespace Communications
 		FC6A_D16,
 		FC6A_D32,
 		FC6B_D16,
-		FC6B_D32
+		FC6B_D32,
+
+		NX3 = 0x72,
+		NX2,
+		NX1,
+		N5X,
+		NX_CPU_512_ECAT,
+		NX_CPU_512_MECT,
+		NX_CPU_512_EIP,
+		NX_CPU_310_ECAT,
+		NX_CPU_310_MECT,
+		NX_CPU_310_EIP,
+		NX_CPU_120_ECAT,
+		NX_CPU_120_MECT,
+		NX_CPU_120_EIP
 	}
 	public enum CPUType
 	{

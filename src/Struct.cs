@@ -1099,4 +1099,25 @@ namespace Communications
             return result;
         }
     }
+
+    /// <summary>
+    /// Version of the communication driver of the operator interface.
+    /// </summary>
+    public struct PDDriverVersion
+    {
+    }
+
+    /// <summary>
+    /// State of a memory card of the operator interface.
+    /// </summary>
+    public struct PDMemoryCardStatus
+    {
+        public enum State
+        {
+            Available,
+            Unavailable
+        }
+
+        public State Status { get; set; }
+    }
 }
