@@ -1,0 +1,12 @@
+using System;
+
+namespace DeviceStandIn
+{
+    public partial class PLCStandIn
+    {
+        public static int Run(string[] args)
+        {
+            throw new NotImplementedException();
+        }
+    }
+}
