@@ -7,7 +7,7 @@ namespace Communications.HGxGPassThrough
     {
         public enum Classification
         {
-            Display,
+            Display = 1,
             ControlCommands
         }
 
@@ -18,24 +18,35 @@ namespace Communications.HGxGPassThrough
             PassThrough
         }
 
+        private const int HeaderSize = 4;
+        private static byte transactionID;
+        private readonly Classification classification;
+        private readonly ContentID contentID;
+
         public ApplicationDataLayer(Classification classification, ContentID contentID)
         {
-            throw new NotImplementedException();
+            this.classification = classification;
+            this.contentID = contentID;
         }
 
+        /// <summary>Moves to the next transaction ID (after each packet sent).</summary>
         public static void IncrementTransactionID()
         {
-            throw new NotImplementedException();
+            transactionID++;
         }
 
+        /// <summary>Puts the transaction ID, classification, content ID and 0x01 before the application data.</summary>
         public List<byte> Encode(List<byte> data, bool isSerial = false)
         {
-            throw new NotImplementedException();
+            List<byte> packet = new List<byte> { transactionID, (byte)classification, (byte)contentID, 0x01 };
+            packet.AddRange(data);
+            return packet;
         }
 
+        /// <summary>Gives the application data back.</summary>
         public List<byte> Decode(List<byte> data, bool isSerial = false)
         {
-            throw new NotImplementedException();
+            return data.GetRange(HeaderSize, data.Count - HeaderSize);
         }
     }
 }
