@@ -1105,6 +1105,10 @@ namespace Communications
     /// </summary>
     public struct PDDriverVersion
     {
+        /// <summary>
+        /// Version text of the driver.
+        /// </summary>
+        public string Version { get; set; }
     }
 
     /// <summary>
