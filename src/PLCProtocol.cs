@@ -1,5 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Text;
+using System.Threading;
 
 namespace Communications
 {
@@ -39,7 +43,7 @@ namespace Communications
         /// <summary>
         /// Data type characters of 1-bit reads and writes.
         /// </summary>
-        protected enum DataTypeReadWrite1Bit
+        internal enum DataTypeReadWrite1Bit
         {
             Inputs = 'x',
             Outputs = 'y',
@@ -53,7 +57,7 @@ namespace Communications
         /// <summary>
         /// Data type characters of N-byte reads and writes.
         /// </summary>
-        protected enum DataTypeReadWriteNBytes
+        internal enum DataTypeReadWriteNBytes
         {
             Inputs = 'X',
             Outputs = 'Y',
@@ -82,6 +86,11 @@ namespace Communications
             ASCIIFormatFT1AFT6A = 'B'
         }
 
+        private const byte ENQ = 0x05;
+        private const byte ACK = 0x06;
+        private const byte NAK = 0x15;
+        private const byte CR = 0x0D;
+
         public Connection Connection { get; set; }
         public int DeviceNo { get; set; } = 0xFF;
         public int Interval { get; set; }
@@ -94,24 +103,46 @@ namespace Communications
         public abstract ResultCode ReadUserProgram(TransferMode transferMode, PLCType plcType, string saveUserProgramFilePath, Action<int> progress = null);
         public abstract ResultCode WriteUserProgram(TransferMode transferMode, PLCType plcType, string writeUserProgramFilePath, Action<int> progress = null);
 
+        /// <summary>
+        /// Writes one bit: operand number as 4 digits, then '0' or '1'.
+        /// </summary>
         protected ResultCode Write1Bit(DataTypeReadWrite1Bit dataType, int operandNo, bool writeBit)
         {
-            throw new NotImplementedException();
+            return Request('W', (char)dataType, operandNo.ToString("D4") + (writeBit ? "1" : "0"), 0, out _);
         }
 
+        /// <summary>
+        /// Reads one bit: the reply data is '0' or '1'.
+        /// </summary>
         protected ResultCode Read1Bit(DataTypeReadWrite1Bit dataType, int operandNo, ref bool readBit)
         {
-            throw new NotImplementedException();
+            ResultCode result = Request('R', (char)dataType, operandNo.ToString("D4"), 1, out byte[] receive);
+            if (result == ResultCode.Success)
+            {
+                readBit = receive[4] == '1';
+            }
+            return result;
         }
 
+        /// <summary>
+        /// Writes writeData.Length bytes from the operand: operand number as 4 digits, byte count as 2 hex, 2 hex a byte.
+        /// </summary>
         protected ResultCode WriteNBytes(DataTypeReadWriteNBytes dataType, int operandNo, byte[] writeData)
         {
-            throw new NotImplementedException();
+            return Request('W', (char)dataType, operandNo.ToString("D4") + writeData.Length.ToString("X2") + Convert.ToHexString(writeData), 0, out _);
         }
 
+        /// <summary>
+        /// Reads readData.Length bytes from the operand (words high byte first, bit areas 8 operands a byte, lowest first).
+        /// </summary>
         protected ResultCode ReadNBytes(DataTypeReadWriteNBytes dataType, int operandNo, ref byte[] readData)
         {
-            throw new NotImplementedException();
+            ResultCode result = Request('R', (char)dataType, operandNo.ToString("D4") + readData.Length.ToString("X2"), readData.Length * 2, out byte[] receive);
+            if (result == ResultCode.Success)
+            {
+                readData = Convert.FromHexString(Encoding.ASCII.GetString(receive, 4, readData.Length * 2));
+            }
+            return result;
         }
 
         protected virtual ResultCode ReadUserProgram(DataTypeReadWriteUserProgram dataType, PLCType plcType, string saveUserProgramPath, Action<int> progress = null)
@@ -124,34 +155,195 @@ namespace Communications
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// Builds a request frame: ENQ, device number (2 hex), cont, cmd, data type, data, BCC, CR. A null cmd or data type is left out.
+        /// </summary>
         protected byte[] MakeRequestCommand(char cont, char? cmd, char? dataType, byte[] data = null)
         {
-            throw new NotImplementedException();
+            List<byte> command = new List<byte> { ENQ };
+            command.AddRange(Encoding.ASCII.GetBytes(DeviceNo.ToString("X2")));
+            command.Add((byte)cont);
+            if (cmd != null)
+            {
+                command.Add((byte)cmd);
+            }
+            if (dataType != null)
+            {
+                command.Add((byte)dataType);
+            }
+            if (data != null)
+            {
+                command.AddRange(data);
+            }
+            command.AddRange(Bcc(command, command.Count));
+            command.Add(CR);
+            return command.ToArray();
         }
 
+        /// <summary>
+        /// Reads one reply with expectedLength data characters (from receive[4]); receive[3] is the reply code.
+        /// An NG reply gives the ResultCode of its code, a NAK reply CommunicationError.
+        /// </summary>
         protected ResultCode ReadReplyContinuation(out byte[] receive, int expectedLength)
         {
-            throw new NotImplementedException();
+            return ReadReply(out receive, expectedLength, head => 0);
         }
 
+        /// <summary>
+        /// Sends a discontinued request (cmd, data type, data as characters 00h-FFh) and reads its reply with expectedLength data characters.
+        /// </summary>
+        protected ResultCode Request(char cmd, char dataType, string data, int expectedLength, out byte[] receive)
+        {
+            receive = null;
+            byte[] command = MakeRequestCommand('0', cmd, dataType, data == null ? null : Encoding.Latin1.GetBytes(data));
+            ResultCode result = Connection.Send(command, command.Length);
+            if (result != ResultCode.Success)
+            {
+                return result;
+            }
+            return ReadReplyContinuation(out receive, expectedLength);
+        }
+
+        /// <summary>
+        /// Reads a reply: header, firstLength data characters, then restLength(what was read) more, BCC and CR.
+        /// </summary>
+        private ResultCode ReadReply(out byte[] receive, int firstLength, Func<byte[], int> restLength)
+        {
+            receive = new byte[0];
+            ResultCode result = Receive(ref receive, 4);
+            bool isRefused = result == ResultCode.Success && (receive[0] == NAK || receive[3] == '2');
+            if (result == ResultCode.Success)
+            {
+                result = Receive(ref receive, isRefused ? 2 : firstLength);
+            }
+            if (result == ResultCode.Success)
+            {
+                result = Receive(ref receive, (isRefused ? 0 : restLength(receive)) + 3);
+            }
+            Thread.Sleep(Interval);
+
+            if (result != ResultCode.Success)
+            {
+                return result;
+            }
+            if ((receive[0] != ACK && receive[0] != NAK) || receive[receive.Length - 1] != CR || !Bcc(receive, receive.Length - 3).SequenceEqual(receive.Skip(receive.Length - 3).Take(2)))
+            {
+                return ResultCode.CommunicationError;
+            }
+            if (receive[0] == NAK)
+            {
+                return ResultCode.CommunicationError;
+            }
+            if (receive[3] == '2')
+            {
+                switch (Encoding.ASCII.GetString(receive, 4, 2))
+                {
+                    case "02":
+                        return ResultCode.Protect;
+                    case "05":
+                        return ResultCode.IncorrectPassword;
+                    case "14":
+                        return ResultCode.NoProject;
+                    default:
+                        return ResultCode.ReceivingNGReply;
+                }
+            }
+            return ResultCode.Success;
+        }
+
+        /// <summary>
+        /// Appends count bytes from the connection to receive; Timeout if fewer come.
+        /// </summary>
+        private ResultCode Receive(ref byte[] receive, int count)
+        {
+            byte[] buffer = new byte[count];
+            int received = Connection.Receive(ref buffer, count);
+            receive = receive.Concat(buffer).ToArray();
+            return received == count ? ResultCode.Success : ResultCode.Timeout;
+        }
+
+        /// <summary>
+        /// XOR of the first count bytes, as 2 upper-case hex characters.
+        /// </summary>
+        private static byte[] Bcc(IEnumerable<byte> frame, int count)
+        {
+            byte bcc = 0;
+            foreach (byte b in frame.Take(count))
+            {
+                bcc ^= b;
+            }
+            return Encoding.ASCII.GetBytes(bcc.ToString("X2"));
+        }
+
+        /// <summary>
+        /// Reads the operating status (RS). An NX type sends 25 data characters (with the access token), the others 40.
+        /// </summary>
         public ResultCode ReadPLCOperatingStatus(out PLCState plcState)
         {
-            throw new NotImplementedException();
+            plcState = default(PLCState);
+            byte[] command = MakeRequestCommand('0', 'R', 'S');
+            ResultCode result = Connection.Send(command, command.Length);
+            if (result == ResultCode.Success)
+            {
+                result = ReadReply(out byte[] receive, 4, head => default(PLCState).isAdditionalData((PLCType)head[7]) ? 21 : 36);
+                if (result == ResultCode.Success && !plcState.Deserialize(receive, 4))
+                {
+                    result = ResultCode.CommunicationError;
+                }
+            }
+            return result;
         }
 
+        /// <summary>
+        /// Reads the system program version (RN): low 12 bits the version digits, bits 12-15 the revision.
+        /// </summary>
         public ResultCode ReadPLCSystemProgramVersion(out int version)
         {
-            throw new NotImplementedException();
+            version = 0;
+            ResultCode result = Request('R', 'N', null, 4, out byte[] receive);
+            if (result == ResultCode.Success)
+            {
+                version = Convert.ToInt32(Encoding.ASCII.GetString(receive, 4, 4), 16);
+            }
+            return result;
         }
 
+        /// <summary>
+        /// Runs or stops the PLC through M8000, then reads the status until the PLC is in that state or timeout ms pass.
+        /// </summary>
         public ResultCode OperatePLC(PLCState.RunStopState state, int timeout)
         {
-            throw new NotImplementedException();
+            ResultCode result = Write1Bit(DataTypeReadWrite1Bit.InternalRelayFT1A, 8000, state == PLCState.RunStopState.Running);
+            Stopwatch stopwatch = Stopwatch.StartNew();
+            while (result == ResultCode.Success)
+            {
+                result = ReadPLCOperatingStatus(out PLCState plcState);
+                if (result != ResultCode.Success || plcState.PLCOperatingStatus == state)
+                {
+                    break;
+                }
+                if (stopwatch.ElapsedMilliseconds >= timeout)
+                {
+                    return ResultCode.ChangePLCStatus_Timeout;
+                }
+                Thread.Sleep(100);
+            }
+            return result;
         }
 
+        /// <summary>
+        /// Reads the current and maximum scan time in ms (RK).
+        /// </summary>
         public ResultCode ReadScanTime(out int current, out int max)
         {
-            throw new NotImplementedException();
+            current = max = 0;
+            ResultCode result = Request('R', 'K', null, 8, out byte[] receive);
+            if (result == ResultCode.Success)
+            {
+                current = Convert.ToInt32(Encoding.ASCII.GetString(receive, 4, 4), 16);
+                max = Convert.ToInt32(Encoding.ASCII.GetString(receive, 8, 4), 16);
+            }
+            return result;
         }
 
         public ResultCode ClearData(DataTypeClearData dataType)
