@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 namespace Communications
 {
@@ -12,24 +13,40 @@ namespace Communications
         /// </summary>
         public string[] WebPageEditorSystemFilesToEdit { get; set; }
 
+        /// <summary>
+        /// The FT1A's data types, and the FC6A book operand types, which go in the same 4-digit operand field as inputs, outputs and data registers.
+        /// </summary>
+        private static readonly Dictionary<OperandTypeReadWrite1Bit, DataTypeReadWrite1Bit> BitDataTypes = new Dictionary<OperandTypeReadWrite1Bit, DataTypeReadWrite1Bit>(FT1AProtocol.BitDataTypes)
+        {
+            { OperandTypeReadWrite1Bit.InputsFC6ABook, DataTypeReadWrite1Bit.Inputs },
+            { OperandTypeReadWrite1Bit.OutputsFC6ABook, DataTypeReadWrite1Bit.Outputs }
+        };
+
+        private static readonly Dictionary<OperandTypeReadWriteNBytes, DataTypeReadWriteNBytes> BytesDataTypes = new Dictionary<OperandTypeReadWriteNBytes, DataTypeReadWriteNBytes>(FT1AProtocol.BytesDataTypes)
+        {
+            { OperandTypeReadWriteNBytes.InputsFC6ABook, DataTypeReadWriteNBytes.Inputs },
+            { OperandTypeReadWriteNBytes.OutputsFC6ABook, DataTypeReadWriteNBytes.Outputs },
+            { OperandTypeReadWriteNBytes.DataRegisterFC6ABook, DataTypeReadWriteNBytes.DataRegistersFT1A }
+        };
+
         public override ResultCode Write1Bit(OperandTypeReadWrite1Bit operandType, int operandNo, bool writeBit)
         {
-            throw new NotImplementedException();
+            return BitDataTypes.TryGetValue(operandType, out DataTypeReadWrite1Bit dataType) ? Write1Bit(dataType, operandNo, writeBit) : ResultCode.ArgumentError;
         }
 
         public override ResultCode Read1Bit(OperandTypeReadWrite1Bit operandType, int operandNo, ref bool readBit)
         {
-            throw new NotImplementedException();
+            return BitDataTypes.TryGetValue(operandType, out DataTypeReadWrite1Bit dataType) ? Read1Bit(dataType, operandNo, ref readBit) : ResultCode.ArgumentError;
         }
 
         public override ResultCode WriteNBytes(OperandTypeReadWriteNBytes operandType, int operandNo, byte[] writeData)
         {
-            throw new NotImplementedException();
+            return BytesDataTypes.TryGetValue(operandType, out DataTypeReadWriteNBytes dataType) ? WriteNBytes(dataType, operandNo, writeData) : ResultCode.ArgumentError;
         }
 
         public override ResultCode ReadNBytes(OperandTypeReadWriteNBytes operandType, int operandNo, ref byte[] readData)
         {
-            throw new NotImplementedException();
+            return BytesDataTypes.TryGetValue(operandType, out DataTypeReadWriteNBytes dataType) ? ReadNBytes(dataType, operandNo, ref readData) : ResultCode.ArgumentError;
         }
 
         public override ResultCode ReadUserProgram(TransferMode transferMode, PLCType plcType, string saveUserProgramFilePath, Action<int> progress = null)
