@@ -156,12 +156,20 @@ namespace Communications
         }
 
         /// <summary>
-        /// Builds a request frame: ENQ, device number (2 hex), cont, cmd, data type, data, BCC, CR. A null cmd or data type is left out.
+        /// Builds a request frame with this protocol's device number.
         /// </summary>
         protected byte[] MakeRequestCommand(char cont, char? cmd, char? dataType, byte[] data = null)
         {
+            return MakeRequestCommand(DeviceNo, cont, cmd, dataType, data);
+        }
+
+        /// <summary>
+        /// Builds a request frame: ENQ, device number (2 hex), cont, cmd, data type, data, BCC, CR. A null cmd or data type is left out.
+        /// </summary>
+        private static byte[] MakeRequestCommand(int deviceNo, char cont, char? cmd, char? dataType, byte[] data)
+        {
             List<byte> command = new List<byte> { ENQ };
-            command.AddRange(Encoding.ASCII.GetBytes(DeviceNo.ToString("X2")));
+            command.AddRange(Encoding.ASCII.GetBytes(deviceNo.ToString("X2")));
             command.Add((byte)cont);
             if (cmd != null)
             {
@@ -194,33 +202,47 @@ namespace Communications
         /// </summary>
         protected ResultCode Request(char cmd, char dataType, string data, int expectedLength, out byte[] receive)
         {
+            return Request(Connection, DeviceNo, Interval, cmd, dataType, data, expectedLength, head => 0, out receive);
+        }
+
+        /// <summary>
+        /// Sends a discontinued request on connection and reads its reply: firstLength data characters, then restLength(what was read) more.
+        /// Static so that ExternalStorageProtocol, which is not a PLCProtocol, sends the same frames.
+        /// </summary>
+        internal static ResultCode Request(Connection connection, int deviceNo, int interval, char cmd, char dataType, string data, int firstLength, Func<byte[], int> restLength, out byte[] receive)
+        {
             receive = null;
-            byte[] command = MakeRequestCommand('0', cmd, dataType, data == null ? null : Encoding.Latin1.GetBytes(data));
-            ResultCode result = Connection.Send(command, command.Length);
+            byte[] command = MakeRequestCommand(deviceNo, '0', cmd, dataType, data == null ? null : Encoding.Latin1.GetBytes(data));
+            ResultCode result = connection.Send(command, command.Length);
             if (result != ResultCode.Success)
             {
                 return result;
             }
-            return ReadReplyContinuation(out receive, expectedLength);
+            return ReadReply(connection, interval, out receive, firstLength, restLength);
+        }
+
+        private ResultCode ReadReply(out byte[] receive, int firstLength, Func<byte[], int> restLength)
+        {
+            return ReadReply(Connection, Interval, out receive, firstLength, restLength);
         }
 
         /// <summary>
         /// Reads a reply: header, firstLength data characters, then restLength(what was read) more, BCC and CR.
         /// </summary>
-        private ResultCode ReadReply(out byte[] receive, int firstLength, Func<byte[], int> restLength)
+        private static ResultCode ReadReply(Connection connection, int interval, out byte[] receive, int firstLength, Func<byte[], int> restLength)
         {
             receive = new byte[0];
-            ResultCode result = Receive(ref receive, 4);
+            ResultCode result = Receive(connection, ref receive, 4);
             bool isRefused = result == ResultCode.Success && (receive[0] == NAK || receive[3] == '2');
             if (result == ResultCode.Success)
             {
-                result = Receive(ref receive, isRefused ? 2 : firstLength);
+                result = Receive(connection, ref receive, isRefused ? 2 : firstLength);
             }
             if (result == ResultCode.Success)
             {
-                result = Receive(ref receive, (isRefused ? 0 : restLength(receive)) + 3);
+                result = Receive(connection, ref receive, (isRefused ? 0 : restLength(receive)) + 3);
             }
-            Thread.Sleep(Interval);
+            Thread.Sleep(interval);
 
             if (result != ResultCode.Success)
             {
@@ -254,10 +276,10 @@ namespace Communications
         /// <summary>
         /// Appends count bytes from the connection to receive; Timeout if fewer come.
         /// </summary>
-        private ResultCode Receive(ref byte[] receive, int count)
+        private static ResultCode Receive(Connection connection, ref byte[] receive, int count)
         {
             byte[] buffer = new byte[count];
-            int received = Connection.Receive(ref buffer, count);
+            int received = connection.Receive(ref buffer, count);
             receive = receive.Concat(buffer).ToArray();
             return received == count ? ResultCode.Success : ResultCode.Timeout;
         }
