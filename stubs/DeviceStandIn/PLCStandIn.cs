@@ -68,6 +68,7 @@ namespace DeviceStandIn
             PLCType = plcType;
             DeviceNo = deviceNo;
             D[8029] = (ushort)(Convert.ToInt32(version.ToString(), 16) | (revision << 12));
+            SDCardInserted = true;
         }
 
         /// <summary>
@@ -80,7 +81,8 @@ namespace DeviceStandIn
         }
 
         /// <summary>
-        /// Options: --port N (default 2101), --type HEX (PLC type byte, default 67), --device N, --version DIGITS (e.g. 240), --revision N.
+        /// Options: --port N (default 2101), --type HEX (PLC type byte, default 67), --device N, --version DIGITS (e.g. 240), --revision N,
+        /// --card FOLDER (the SD card; default a fresh temporary folder).
         /// </summary>
         public static int Run(string[] args)
         {
@@ -93,8 +95,9 @@ namespace DeviceStandIn
 
             PLCStandIn plc = new PLCStandIn(Convert.ToByte(Option("--type", "67"), 16), int.Parse(Option("--device", "0")), int.Parse(Option("--version", "100")), int.Parse(Option("--revision", "0")));
             plc.Port = int.Parse(Option("--port", "2101"));
+            plc.SDCard = Option("--card", null);
             plc.Start();
-            Console.WriteLine("PLC stand-in: type {0:X2}, device {1}, listening on 127.0.0.1:{2}", plc.PLCType, plc.DeviceNo, plc.Port);
+            Console.WriteLine("PLC stand-in: type {0:X2}, device {1}, listening on 127.0.0.1:{2}, SD card {3}", plc.PLCType, plc.DeviceNo, plc.Port, plc.SDCard);
             Thread.Sleep(Timeout.Infinite);
             return 0;
         }
@@ -127,6 +130,7 @@ namespace DeviceStandIn
         public void Dispose()
         {
             listener?.Stop();
+            DeleteTemporarySDCard();
         }
 
         /// <summary>
@@ -194,6 +198,8 @@ namespace DeviceStandIn
                         case "RX" or "RY" or "RM" or "RR" or "RT" or "Rt" or "RC" or "Rc" or "RD" or "RW":
                         case "WX" or "WY" or "WM" or "WR" or "WT" or "Wt" or "WC" or "Wc" or "WD" or "WW":
                             return ReadWriteBytes(request[4], type, data);
+                        case "FR" or "FU" or "Fu" or "FD" or "FM" or "FC" or "FF":
+                            return Storage(type, data);
                         default:
                             return Nak("03");
                     }
