@@ -346,24 +346,45 @@ namespace Communications
             return result;
         }
 
+        /// <summary>
+        /// Clears data (C): all data, the error codes, or the timer or counter presets back to those of the program.
+        /// </summary>
         public ResultCode ClearData(DataTypeClearData dataType)
         {
-            throw new NotImplementedException();
+            return Request('C', (char)dataType, null, 0, out _);
         }
 
+        /// <summary>
+        /// Saves the changed timer and counter presets (WQ) so that they are no longer reported as changed.
+        /// </summary>
         public ResultCode ConfirmChangedTimerOrCounterPresetValues()
         {
-            throw new NotImplementedException();
+            return Request('W', 'Q', "00000200", 0, out _);
         }
 
+        /// <summary>
+        /// Lifts the user program protection for now ('0') or sets it again ('1') with the 8-character protect code (WV).
+        /// The protect code goes as it is: the protocol has no obfuscated form of it.
+        /// </summary>
         public ResultCode EnableOrDisableUserProgramProtection(byte[] password, bool protection, bool isObfuscationSupported)
         {
-            throw new NotImplementedException();
+            return Request('W', 'V', Encoding.Latin1.GetString(password).PadRight(8, '\0') + (protection ? "1" : "0"), 0, out _);
         }
 
+        /// <summary>
+        /// Logs the account in (RL): encrypted flag, user name byte count (2 hex), user name and password (2 hex a byte).
+        /// The reply is the protection the account gets, as in RS: '0' none, '1' write, '3' read and write (refused).
+        /// </summary>
         public ResultCode VerifyConnectionAccount(PLCConnectionAccount account)
         {
-            throw new NotImplementedException();
+            byte[] username = Encoding.UTF8.GetBytes(account.Username);
+            string data = (account.IsEncrypted ? "1" : "0") + username.Length.ToString("X2") + Convert.ToHexString(username) + Convert.ToHexString(Encoding.UTF8.GetBytes(account.Password));
+            ResultCode result = Request('R', 'L', data, 1, out byte[] receive);
+            if (result == ResultCode.Success && receive[4] != '0')
+            {
+                result = receive[4] == '1' ? ResultCode.AccessControlWriteProtected : ResultCode.AccessControlReadWriteProtected;
+            }
+            return result;
         }
 
         public ResultCode ReadHTMLData(string savePath, List<FileFolderInfo> files, Action<int, int> progress, int targetDrive, int oneTimePacketLength)
