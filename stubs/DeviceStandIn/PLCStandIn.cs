@@ -94,6 +94,7 @@ namespace DeviceStandIn
             PLCStandIn plc = new PLCStandIn(Convert.ToByte(Option("--type", "67"), 16), int.Parse(Option("--device", "0")), int.Parse(Option("--version", "100")), int.Parse(Option("--revision", "0")));
             plc.Port = int.Parse(Option("--port", "2101"));
             plc.Start();
+            plc.SetAccess(options);
             Console.WriteLine("PLC stand-in: type {0:X2}, device {1}, listening on 127.0.0.1:{2}", plc.PLCType, plc.DeviceNo, plc.Port);
             Thread.Sleep(Timeout.Infinite);
             return 0;
@@ -194,6 +195,14 @@ namespace DeviceStandIn
                         case "RX" or "RY" or "RM" or "RR" or "RT" or "Rt" or "RC" or "Rc" or "RD" or "RW":
                         case "WX" or "WY" or "WM" or "WR" or "WT" or "Wt" or "WC" or "Wc" or "WD" or "WW":
                             return ReadWriteBytes(request[4], type, data);
+                        case "CZ" or "CE" or "CT" or "CC":
+                            return Clear(type);
+                        case "WQ":
+                            return ConfirmPresets(data);
+                        case "WV":
+                            return ChangeProtection(data);
+                        case "RL":
+                            return Login(data);
                         default:
                             return Nak("03");
                     }
