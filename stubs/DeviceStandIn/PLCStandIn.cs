@@ -97,6 +97,7 @@ namespace DeviceStandIn
             plc.Port = int.Parse(Option("--port", "2101"));
             plc.SDCard = Option("--card", null);
             plc.Start();
+            plc.SetAccess(options);
             Console.WriteLine("PLC stand-in: type {0:X2}, device {1}, listening on 127.0.0.1:{2}, SD card {3}", plc.PLCType, plc.DeviceNo, plc.Port, plc.SDCard);
             Thread.Sleep(Timeout.Infinite);
             return 0;
@@ -200,6 +201,14 @@ namespace DeviceStandIn
                             return ReadWriteBytes(request[4], type, data);
                         case "FR" or "FU" or "Fu" or "FD" or "FM" or "FC" or "FF":
                             return Storage(type, data);
+                        case "CZ" or "CE" or "CT" or "CC":
+                            return Clear(type);
+                        case "WQ":
+                            return ConfirmPresets(data);
+                        case "WV":
+                            return ChangeProtection(data);
+                        case "RL":
+                            return Login(data);
                         default:
                             return Nak("03");
                     }
