@@ -69,9 +69,12 @@ namespace Communications
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// Sends the firmware image of the HMI module (target "H00") or of the expansion module in slotNo ("E" and the slot as 2 digits).
+        /// </summary>
         public ResultCode WriteFirmwareExpansionModule(string path, PLCType plcType, ExpansionModuleType moduleType, int slotNo, Action<int, int> progress)
         {
-            throw new NotImplementedException();
+            return WriteFirmwareImage(path, moduleType == ExpansionModuleType.HMI ? "H00" : "E" + slotNo.ToString("D2"), true, progress);
         }
     }
 }

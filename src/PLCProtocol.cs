@@ -381,14 +381,82 @@ namespace Communications
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// Most milliseconds that WriteFirmware waits for the PLC to answer again after it took the image.
+        /// </summary>
+        private const int FirmwareRestartTimeout = 60000;
+
+        /// <summary>
+        /// Stops the PLC (StopFailure if it will not stop), sends the system software image of the CPU module (target
+        /// "C" and the module type as 2 digits), then reopens connection until the restarted PLC answers RS, within
+        /// FirmwareRestartTimeout. The PLC takes an image that is not newer than its own only with force.
+        /// </summary>
         public ResultCode WriteFirmware(string path, PLCType plcType, CPUType cpuType, bool force, Connection connection, Action<int, int> progress, CpuModuleTypes cpuModuleType)
         {
-            throw new NotImplementedException();
+            ResultCode result = OperatePLC(PLCState.RunStopState.Stop, 3000);
+            if (result == ResultCode.ChangePLCStatus_Timeout)
+            {
+                return ResultCode.StopFailure;
+            }
+            if (result == ResultCode.Success)
+            {
+                result = WriteFirmwareImage(path, "C" + ((int)cpuModuleType).ToString("D2"), force, progress);
+            }
+            for (Stopwatch stopwatch = Stopwatch.StartNew(); result == ResultCode.Success; Thread.Sleep(1000))
+            {
+                // Open closes the link first.
+                if (connection.Open() == ResultCode.Success && ReadPLCOperatingStatus(out _) == ResultCode.Success)
+                {
+                    break;
+                }
+                if (stopwatch.ElapsedMilliseconds >= FirmwareRestartTimeout)
+                {
+                    return ResultCode.Timeout;
+                }
+            }
+            return result;
         }
 
+        /// <summary>
+        /// Sends the PIC firmware image (target "P00"); progress gets the percent.
+        /// </summary>
         public ResultCode WritePICFirmware(string path, Action<int> progress)
         {
-            throw new NotImplementedException();
+            return WriteFirmwareImage(path, "P00", true, (block, percent) => progress?.Invoke(percent));
+        }
+
+        /// <summary>
+        /// Sends a firmware image in WN requests, each: target (kind and 2 digits), force ('0'/'1'), image size and block
+        /// offset (8 hex each), then the block, 2 hex a byte, so that a request carries at most PacketMax data characters.
+        /// The PLC takes the image after its last block (ACK, no data). progress gets (block, percent).
+        /// </summary>
+        protected ResultCode WriteFirmwareImage(string path, string target, bool force, Action<int, int> progress)
+        {
+            byte[] image;
+            try
+            {
+                image = System.IO.File.ReadAllBytes(path);
+            }
+            catch (System.IO.IOException)
+            {
+                return ResultCode.FileError;
+            }
+            string header = target + (force ? "1" : "0") + image.Length.ToString("X8");
+            int blockSize = (PacketMax - header.Length - 8) / 2;
+            ResultCode result;
+            int offset = 0, block = 0;
+            do
+            {
+                int length = Math.Min(blockSize, image.Length - offset);
+                result = Request('W', 'N', header + offset.ToString("X8") + Convert.ToHexString(image, offset, length), 0, out _);
+                offset += length;
+                if (result == ResultCode.Success)
+                {
+                    progress?.Invoke(++block, offset * 100 / Math.Max(image.Length, 1));
+                }
+            }
+            while (result == ResultCode.Success && offset < image.Length);
+            return result;
         }
     }
 }
