@@ -194,6 +194,8 @@ namespace DeviceStandIn
                         case "RX" or "RY" or "RM" or "RR" or "RT" or "Rt" or "RC" or "Rc" or "RD" or "RW":
                         case "WX" or "WY" or "WM" or "WR" or "WT" or "Wt" or "WC" or "Wc" or "WD" or "WW":
                             return ReadWriteBytes(request[4], type, data);
+                        case "WN":
+                            return WriteFirmware(data);
                         default:
                             return Nak("03");
                     }
