@@ -209,6 +209,8 @@ namespace DeviceStandIn
                             return ChangeProtection(data);
                         case "RL":
                             return Login(data);
+                        case "WN":
+                            return WriteFirmware(data);
                         default:
                             return Nak("03");
                     }
