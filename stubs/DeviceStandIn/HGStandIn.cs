@@ -64,8 +64,9 @@ namespace DeviceStandIn
                         new Thread(() => Serve(client)) { IsBackground = true }.Start();
                     }
                 }
-                catch (SocketException)
+                catch (Exception)
                 {
+                    // Stopped.
                 }
             }) { IsBackground = true }.Start();
         }

@@ -121,7 +121,7 @@ namespace DeviceStandIn
                         new Thread(() => { using (client) { Serve(client.GetStream()); } }) { IsBackground = true }.Start();
                     }
                 }
-                catch (SocketException)
+                catch (Exception)
                 {
                     // Stopped.
                 }
@@ -159,9 +159,9 @@ namespace DeviceStandIn
                     }
                 }
             }
-            catch (IOException)
+            catch (Exception)
             {
-                // The client went away.
+                // The client or the device went away.
             }
         }
 
