@@ -49,24 +49,36 @@ namespace Communications
             return BytesDataTypes.TryGetValue(operandType, out DataTypeReadWriteNBytes dataType) ? ReadNBytes(dataType, operandNo, ref readData) : ResultCode.ArgumentError;
         }
 
+        /// <summary>
+        /// Reads the user program, 2 hex characters a byte; there is no binary transfer.
+        /// </summary>
         public override ResultCode ReadUserProgram(TransferMode transferMode, PLCType plcType, string saveUserProgramFilePath, Action<int> progress = null)
         {
-            throw new NotImplementedException();
+            return transferMode == TransferMode.Binary ? ResultCode.ArgumentError : ReadUserProgram(DataTypeReadWriteUserProgram.ASCIIFormatFT1AFT6A, plcType, saveUserProgramFilePath, progress);
         }
 
+        /// <summary>
+        /// Writes the user program, 2 hex characters a byte; there is no binary transfer.
+        /// </summary>
         public override ResultCode WriteUserProgram(TransferMode transferMode, PLCType plcType, string writeUserProgramFilePath, Action<int> progress = null)
         {
-            throw new NotImplementedException();
+            return transferMode == TransferMode.Binary ? ResultCode.ArgumentError : WriteUserProgram(DataTypeReadWriteUserProgram.ASCIIFormatFT1AFT6A, plcType, writeUserProgramFilePath, progress);
         }
 
+        /// <summary>
+        /// Reads the comment data (.cmt) as the user program is read, with its own data type.
+        /// </summary>
         public ResultCode ReadComment(TransferMode transferMode, PLCType plcType, string saveCommentPath, Action<int> progress)
         {
-            throw new NotImplementedException();
+            return transferMode == TransferMode.Binary ? ResultCode.ArgumentError : ReadUserProgram(DataTypeReadWriteUserProgram.CommentFC6A, plcType, saveCommentPath, progress);
         }
 
+        /// <summary>
+        /// Writes the comment data (.cmt) as the user program is written, with its own data type.
+        /// </summary>
         public ResultCode WriteComment(TransferMode transferMode, PLCType plcType, string writeCommentPath, Action<int> progress)
         {
-            throw new NotImplementedException();
+            return transferMode == TransferMode.Binary ? ResultCode.ArgumentError : WriteUserProgram(DataTypeReadWriteUserProgram.CommentFC6A, plcType, writeCommentPath, progress);
         }
 
         public ResultCode WriteFirmwareExpansionModule(string path, PLCType plcType, ExpansionModuleType moduleType, int slotNo, Action<int, int> progress)

@@ -65,14 +65,20 @@ namespace Communications
             return BytesDataTypes.TryGetValue(operandType, out DataTypeReadWriteNBytes dataType) ? ReadNBytes(dataType, operandNo, ref readData) : ResultCode.ArgumentError;
         }
 
+        /// <summary>
+        /// Reads the user program, 2 hex characters a byte; there is no binary transfer.
+        /// </summary>
         public override ResultCode ReadUserProgram(TransferMode transferMode, PLCType plcType, string saveUserProgramFilePath, Action<int> progress = null)
         {
-            throw new NotImplementedException();
+            return transferMode == TransferMode.Binary ? ResultCode.ArgumentError : ReadUserProgram(DataTypeReadWriteUserProgram.ASCIIFormatFT1AFT6A, plcType, saveUserProgramFilePath, progress);
         }
 
+        /// <summary>
+        /// Writes the user program, 2 hex characters a byte; there is no binary transfer.
+        /// </summary>
         public override ResultCode WriteUserProgram(TransferMode transferMode, PLCType plcType, string writeUserProgramFilePath, Action<int> progress = null)
         {
-            throw new NotImplementedException();
+            return transferMode == TransferMode.Binary ? ResultCode.ArgumentError : WriteUserProgram(DataTypeReadWriteUserProgram.ASCIIFormatFT1AFT6A, plcType, writeUserProgramFilePath, progress);
         }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading;
@@ -83,7 +84,8 @@ namespace Communications
         protected enum DataTypeReadWriteUserProgram
         {
             ASCIIFormat = 'P',
-            ASCIIFormatFT1AFT6A = 'B'
+            ASCIIFormatFT1AFT6A = 'B',
+            CommentFC6A = 'L'
         }
 
         private const byte ENQ = 0x05;
@@ -145,14 +147,86 @@ namespace Communications
             return result;
         }
 
+        /// <summary>
+        /// Reads a program memory into a file. Phase 1: 1R, data type, PLC type and the most characters one reply may carry (8 hex),
+        /// answered with code '1', compression flag and size in bytes (8 hex). Phase 2: 0R until the whole program is in.
+        /// ASCIIFormat carries the bytes themselves, the other data types 2 hex characters a byte.
+        /// </summary>
         protected virtual ResultCode ReadUserProgram(DataTypeReadWriteUserProgram dataType, PLCType plcType, string saveUserProgramPath, Action<int> progress = null)
         {
-            throw new NotImplementedException();
+            ResultCode result = Request('R', (char)dataType, (char)plcType + PacketMax.ToString("X8"), 9, out byte[] receive, '1');
+            if (result != ResultCode.Success)
+            {
+                return result;
+            }
+            int length = Convert.ToInt32(Encoding.ASCII.GetString(receive, 5, 8), 16) * (dataType == DataTypeReadWriteUserProgram.ASCIIFormat ? 1 : 2);
+            StringBuilder program = new StringBuilder();
+            result = TransferFrames(length, (start, count) =>
+            {
+                ResultCode frameResult = Request('R', null, null, count, out byte[] frame);
+                if (frameResult == ResultCode.Success)
+                {
+                    program.Append(Encoding.Latin1.GetString(frame, 4, count));
+                }
+                return frameResult;
+            }, progress);
+            if (result != ResultCode.Success)
+            {
+                return result;
+            }
+            try
+            {
+                File.WriteAllBytes(saveUserProgramPath, dataType == DataTypeReadWriteUserProgram.ASCIIFormat ? Encoding.Latin1.GetBytes(program.ToString()) : Convert.FromHexString(program.ToString()));
+            }
+            catch (IOException)
+            {
+                return ResultCode.FileError;
+            }
+            return ResultCode.Success;
         }
 
+        /// <summary>
+        /// Writes a file to a program memory. Phase 1: 1W, data type, PLC type and size in bytes (8 hex). Phase 2: the program
+        /// without CMD and TYPE, CONT '1' on every frame but the last. The PLC refuses it while running (NG 03).
+        /// </summary>
         protected virtual ResultCode WriteUserProgram(DataTypeReadWriteUserProgram dataType, PLCType plcType, string writeUserProgramPath, Action<int> progress = null)
         {
-            throw new NotImplementedException();
+            byte[] data;
+            try
+            {
+                data = File.ReadAllBytes(writeUserProgramPath);
+            }
+            catch (IOException)
+            {
+                return ResultCode.FileError;
+            }
+            string program = dataType == DataTypeReadWriteUserProgram.ASCIIFormat ? Encoding.Latin1.GetString(data) : Convert.ToHexString(data);
+            ResultCode result = Request('W', (char)dataType, (char)plcType + data.Length.ToString("X8"), 0, out _, '1');
+            if (result != ResultCode.Success)
+            {
+                return result;
+            }
+            return TransferFrames(program.Length, (start, count) => Request(null, null, program.Substring(start, count), 0, out _, start + count < program.Length ? '1' : '0'), progress);
+        }
+
+        /// <summary>
+        /// Phase 2 of a program transfer: frame(start, count) for each piece of at most PacketMax of length characters (one
+        /// frame at least), progress from 0 to 100.
+        /// </summary>
+        private ResultCode TransferFrames(int length, Func<int, int, ResultCode> frame, Action<int> progress)
+        {
+            int frames = Math.Max(1, (length + PacketMax - 1) / PacketMax);
+            ResultCode result = ResultCode.Success;
+            for (int i = 0; i < frames && result == ResultCode.Success; i++)
+            {
+                progress?.Invoke(i * 100 / frames);
+                result = frame(i * PacketMax, Math.Min(PacketMax, length - i * PacketMax));
+            }
+            if (result == ResultCode.Success)
+            {
+                progress?.Invoke(100);
+            }
+            return result;
         }
 
         /// <summary>
@@ -190,12 +264,12 @@ namespace Communications
         }
 
         /// <summary>
-        /// Sends a discontinued request (cmd, data type, data as characters 00h-FFh) and reads its reply with expectedLength data characters.
+        /// Sends a request (cmd, data type, data as characters 00h-FFh; discontinued unless cont is '1') and reads its reply with expectedLength data characters.
         /// </summary>
-        protected ResultCode Request(char cmd, char dataType, string data, int expectedLength, out byte[] receive)
+        protected ResultCode Request(char? cmd, char? dataType, string data, int expectedLength, out byte[] receive, char cont = '0')
         {
             receive = null;
-            byte[] command = MakeRequestCommand('0', cmd, dataType, data == null ? null : Encoding.Latin1.GetBytes(data));
+            byte[] command = MakeRequestCommand(cont, cmd, dataType, data == null ? null : Encoding.Latin1.GetBytes(data));
             ResultCode result = Connection.Send(command, command.Length);
             if (result != ResultCode.Success)
             {
