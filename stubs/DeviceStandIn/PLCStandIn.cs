@@ -167,6 +167,13 @@ namespace DeviceStandIn
         public byte[] Handle(byte[] frame)
         {
             string request = Encoding.Latin1.GetString(frame, 0, frame.Length - 3);
+            lock (this)
+            {
+                if (request.Length > 3 && request[0] == ENQ && ContinueTransfer(request) is byte[] continued)
+                {
+                    return continued;
+                }
+            }
             if (request[0] != ENQ || request.Length < 6)
             {
                 return Nak("01");
@@ -194,6 +201,10 @@ namespace DeviceStandIn
                         case "RX" or "RY" or "RM" or "RR" or "RT" or "Rt" or "RC" or "Rc" or "RD" or "RW":
                         case "WX" or "WY" or "WM" or "WR" or "WT" or "Wt" or "WC" or "Wc" or "WD" or "WW":
                             return ReadWriteBytes(request[4], type, data);
+                        case "RP" or "RB" or "RL":
+                            return ReadProgram(type, data);
+                        case "WP" or "WB" or "WL":
+                            return WriteProgram(type, data);
                         default:
                             return Nak("03");
                     }
