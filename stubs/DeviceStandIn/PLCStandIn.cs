@@ -172,6 +172,13 @@ namespace DeviceStandIn
         public byte[] Handle(byte[] frame)
         {
             string request = Encoding.Latin1.GetString(frame, 0, frame.Length - 3);
+            lock (this)
+            {
+                if (request.Length > 3 && request[0] == ENQ && ContinueTransfer(request) is byte[] continued)
+                {
+                    return continued;
+                }
+            }
             if (request[0] != ENQ || request.Length < 6)
             {
                 return Nak("01");
@@ -211,6 +218,10 @@ namespace DeviceStandIn
                             return Login(data);
                         case "WN":
                             return WriteFirmware(data);
+                        case "RP" or "RB" or "Ro":
+                            return ReadProgram(type, data);
+                        case "WP" or "WB" or "Wo":
+                            return WriteProgram(type, data);
                         default:
                             return Nak("03");
                     }
