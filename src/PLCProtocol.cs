@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading;
@@ -388,19 +389,130 @@ namespace Communications
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// Reads the listed web pages (the PLC's "/" listing, with each folder's FileList or, where it is null, listed here)
+        /// from drive targetDrive into savePath (made if missing), keeping their folders, oneTimePacketLength bytes a request.
+        /// progress gets the file's number (from 1) and its percent.
+        /// </summary>
         public ResultCode ReadHTMLData(string savePath, List<FileFolderInfo> files, Action<int, int> progress, int targetDrive, int oneTimePacketLength)
         {
-            throw new NotImplementedException();
+            SDCardProtocol webPages = WebPages(targetDrive);
+            List<string> paths = new List<string> { "/" };
+            ResultCode result = ListWebPages(webPages, "/", files, paths);
+            int fileNo = 0;
+            for (int i = 0; result == ResultCode.Success && i < paths.Count; i++)
+            {
+                string pcPath = Path.Combine(savePath, paths[i].TrimStart('/'));
+                if (paths[i].EndsWith("/"))
+                {
+                    try
+                    {
+                        Directory.CreateDirectory(pcPath);
+                    }
+                    catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
+                    {
+                        return ResultCode.FileError;
+                    }
+                    continue;
+                }
+                int number = ++fileNo;
+                result = webPages.UploadDataFile(paths[i], pcPath, oneTimePacketLength, oneTimePacketLength > 128, percent => progress?.Invoke(number, percent));
+            }
+            return result;
         }
 
+        /// <summary>
+        /// Lists "/" of drive targetDrive (the PLC's own web pages) and reads them as above, 128 bytes a request.
+        /// </summary>
         public ResultCode ReadHTMLData(string savePath, Action<int, int> progress, int targetDrive)
         {
-            throw new NotImplementedException();
+            ResultCode result = WebPages(targetDrive).GetFolderAndFileList("/", out FileFolderInfo[] files, targetDrive);
+            return result == ResultCode.Success ? ReadHTMLData(savePath, files.ToList(), progress, targetDrive, 128) : result;
         }
 
+        /// <summary>
+        /// Writes the folders and files under path to drive targetDrive from its root, 1024 bytes a request on an FC6A book
+        /// standard type, else 128. On an FC6A with WebPageEditorSystemFilesToEdit set, only the files it names (as PLC paths,
+        /// e.g. "/sub/page.htm") are written. progress gets the file's number (from 1) and its percent.
+        /// </summary>
         public ResultCode WriteHTMLData(string path, Action<int, int> progress, int targetDrive, bool isFC6ABookStandard)
         {
-            throw new NotImplementedException();
+            SDCardProtocol webPages = WebPages(targetDrive, isFC6ABookStandard ? 1024 : 128);
+            string[] only = (this as FC6AProtocol)?.WebPageEditorSystemFilesToEdit;
+            string[] entries;
+            try
+            {
+                entries = Directory.GetFileSystemEntries(path, "*", SearchOption.AllDirectories);
+            }
+            catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
+            {
+                return ResultCode.FileError;
+            }
+
+            // Ordinal order puts each folder before what it holds.
+            int fileNo = 0;
+            foreach (string entry in entries.OrderBy(e => e, StringComparer.Ordinal))
+            {
+                string plcPath = "/" + Path.GetRelativePath(path, entry).Replace('\\', '/');
+                ResultCode result;
+                if (Directory.Exists(entry))
+                {
+                    // A folder that is already there is refused as NoStorageNoPath, and kept.
+                    result = webPages.MakeFolder(plcPath);
+                    result = result == ResultCode.NoStorageNoPath ? ResultCode.Success : result;
+                }
+                else if (only != null && !only.Contains(plcPath))
+                {
+                    continue;
+                }
+                else
+                {
+                    int number = ++fileNo;
+                    result = webPages.DownloadDataFile(entry, plcPath, percent => progress?.Invoke(number, percent));
+                }
+                if (result != ResultCode.Success)
+                {
+                    return result;
+                }
+            }
+            return ResultCode.Success;
+        }
+
+        /// <summary>
+        /// The storage requests (see SDCardProtocol) on this connection to drive targetDrive, where the PLC keeps its web pages.
+        /// </summary>
+        private SDCardProtocol WebPages(int targetDrive, int bytesPerRequest = 128)
+        {
+            return new SDCardProtocol { Connection = Connection, DeviceNo = DeviceNo, Drive = targetDrive, DownloadBytesPerRequest = bytesPerRequest };
+        }
+
+        /// <summary>
+        /// Adds the PLC paths under folder of files to paths (a folder's ending in "/", before its contents); a folder without
+        /// FileList is listed from the PLC. "." and ".." are left out.
+        /// </summary>
+        private static ResultCode ListWebPages(SDCardProtocol webPages, string folder, IEnumerable<FileFolderInfo> files, List<string> paths)
+        {
+            foreach (FileFolderInfo file in files.Where(f => f.Name != "." && f.Name != ".."))
+            {
+                string path = folder + file.Name;
+                if (file.Type == FileFolderType.File)
+                {
+                    paths.Add(path);
+                    continue;
+                }
+                paths.Add(path + "/");
+                FileFolderInfo[] list = file.FileList;
+                ResultCode result = list == null ? webPages.GetFolderAndFileList(path, out list, webPages.Drive) : ResultCode.Success;
+                if (result == ResultCode.Success)
+                {
+                    result = ListWebPages(webPages, path + "/", list, paths);
+                }
+                if (result != ResultCode.Success)
+                {
+                    return result;
+                }
+            }
+            return ResultCode.Success;
         }
 
         public ResultCode WriteFirmware(string path, PLCType plcType, CPUType cpuType, bool force, Connection connection, Action<int, int> progress, CpuModuleTypes cpuModuleType)

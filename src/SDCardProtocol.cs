@@ -9,14 +9,20 @@ namespace Communications
     /// <summary>
     /// File access to the PLC's SD card. Each call is one or more maintenance-protocol requests "F" + type + data, where the
     /// data starts with the drive (2 hex, FF = the SD card) and carries paths in UTF-8. The reply data is a result code
-    /// (2 hex, ResultCodeMemCard), the payload length (4 hex) and the payload.
+    /// (2 hex, ResultCodeMemCard), the payload length (4 hex) and the payload. The same requests with another drive reach
+    /// the PLC's web-page area (PLCProtocol.ReadHTMLData, WriteHTMLData).
     /// </summary>
     internal class SDCardProtocol : ExternalStorageProtocol
     {
         /// <summary>
         /// Bytes of file data one download request carries.
         /// </summary>
-        private const int DownloadBytesPerRequest = 128;
+        public int DownloadBytesPerRequest { get; set; } = 128;
+
+        /// <summary>
+        /// Drive of the requests other than the listing: -1 (FF) the SD card.
+        /// </summary>
+        public int Drive { get; set; } = -1;
 
         /// <summary>
         /// FR: the payload is the folder's entries, each the FileFolderType character ('0' file, '1' folder) and the name,
@@ -56,7 +62,7 @@ namespace Communications
                     return ResultCode.Cancel;
                 }
                 int count = Math.Min(DownloadBytesPerRequest, file.Length - offset);
-                ResultCode result = Request('u', -1, offset.ToString("X8") + count.ToString("X4") + Convert.ToHexString(file, offset, count) + plcDstPath, out _);
+                ResultCode result = Request('u', Drive, offset.ToString("X8") + count.ToString("X4") + Convert.ToHexString(file, offset, count) + plcDstPath, out _);
                 if (result != ResultCode.Success)
                 {
                     return result;
@@ -81,7 +87,7 @@ namespace Communications
                 {
                     return ResultCode.Cancel;
                 }
-                ResultCode result = Request('U', -1, file.Count.ToString("X8") + maxBytesPerDlUnit.ToString("X4") + plcSrcPath, out string payload);
+                ResultCode result = Request('U', Drive, file.Count.ToString("X8") + maxBytesPerDlUnit.ToString("X4") + plcSrcPath, out string payload);
                 if (result != ResultCode.Success)
                 {
                     return result;
@@ -107,7 +113,7 @@ namespace Communications
         /// </summary>
         public override ResultCode DeleteDataFile(string path, Action progress)
         {
-            ResultCode result = Request('D', -1, path, out _);
+            ResultCode result = Request('D', Drive, path, out _);
             if (result == ResultCode.Success)
             {
                 progress?.Invoke();
@@ -120,7 +126,7 @@ namespace Communications
         /// </summary>
         public override ResultCode MakeFolder(string path)
         {
-            return Request('M', -1, path, out _);
+            return Request('M', Drive, path, out _);
         }
 
         /// <summary>
@@ -128,7 +134,7 @@ namespace Communications
         /// </summary>
         public override ResultCode RenameDataFileOrFolder(string beforePath, string afterName)
         {
-            return Request('C', -1, beforePath + "\0" + afterName, out _);
+            return Request('C', Drive, beforePath + "\0" + afterName, out _);
         }
 
         /// <summary>
@@ -136,7 +142,7 @@ namespace Communications
         /// </summary>
         public override ResultCode Format()
         {
-            return Request('F', -1, "", out _);
+            return Request('F', Drive, "", out _);
         }
 
         /// <summary>
