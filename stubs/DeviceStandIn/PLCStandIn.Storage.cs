@@ -2,6 +2,7 @@
 // "F" + type: its card is a folder on this machine, and the commands list, read, write, delete, make, rename
 // and format in it for real. It is not the card.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -11,22 +12,14 @@ namespace DeviceStandIn
     public partial class PLCStandIn
     {
         private string sdCard;
-        private bool isTemporarySDCard;
+        private readonly List<string> temporaryFolders = new List<string>();
 
         /// <summary>
         /// Folder that holds the card's files: a fresh temporary folder unless set.
         /// </summary>
         public string SDCard
         {
-            get
-            {
-                if (sdCard == null)
-                {
-                    sdCard = Directory.CreateTempSubdirectory("sdcard").FullName;
-                    isTemporarySDCard = true;
-                }
-                return sdCard;
-            }
+            get { return sdCard ??= TemporaryFolder("sdcard"); }
             set { sdCard = value; }
         }
 
@@ -42,7 +35,8 @@ namespace DeviceStandIn
         public bool SDCardWriteProtected { get; set; }
 
         /// <summary>
-        /// F + type, data: drive (2 hex, FF = the card), then per type (paths in UTF-8, "/" the card's root):
+        /// F + type, data: drive (2 hex, FF = the card, any other the web-page area of PLCStandIn.Web.cs), then per type
+        /// (paths in UTF-8, "/" the drive's root):
         /// R path; U offset8 count4 path; u offset8 count4 bytes(2 hex each) path; D path; M path; C path NUL new name; F.
         /// Reply: result (2 hex, as ResultCodeMemCard: 00 done, 05 no card, 10 write-protected, 11 not found,
         /// 14 folder not empty, 15 already there), payload length (4 hex), payload. R gives the entries, each '0' (file)
@@ -51,11 +45,12 @@ namespace DeviceStandIn
         /// </summary>
         private byte[] Storage(char type, string data)
         {
-            if (data.Substring(0, 2) != "FF" || (!SDCardInserted && type != 'F'))
+            bool isCard = data.Substring(0, 2) == "FF";
+            if (isCard && !SDCardInserted && type != 'F')
             {
                 return StorageReply(0x05);
             }
-            if (SDCardInserted && SDCardWriteProtected && type != 'R' && type != 'U')
+            if (isCard && SDCardInserted && SDCardWriteProtected && type != 'R' && type != 'U')
             {
                 return StorageReply(0x10);
             }
@@ -67,7 +62,8 @@ namespace DeviceStandIn
                 count = Convert.ToInt32(data.Substring(8, 4), 16);
             }
             string[] names = data.Substring(type == 'U' ? 12 : type == 'u' ? 12 + count * 2 : 0).Split('\0');
-            string path = Path.Combine(SDCard, names[0].TrimStart('/'));
+            string root = isCard ? SDCard : WebPages;
+            string path = Path.Combine(root, names[0].TrimStart('/'));
             switch (type)
             {
                 case 'R':
@@ -145,7 +141,7 @@ namespace DeviceStandIn
                 default: // 'F', format
                     if (SDCardInserted)
                     {
-                        foreach (FileSystemInfo entry in new DirectoryInfo(SDCard).GetFileSystemInfos())
+                        foreach (FileSystemInfo entry in new DirectoryInfo(root).GetFileSystemInfos())
                         {
                             if (entry is DirectoryInfo folder)
                             {
@@ -169,14 +165,20 @@ namespace DeviceStandIn
         }
 
         /// <summary>
-        /// Deletes the card's folder if the stand-in made it.
+        /// A fresh temporary folder, deleted by Dispose.
         /// </summary>
-        private void DeleteTemporarySDCard()
+        private string TemporaryFolder(string prefix)
         {
-            if (isTemporarySDCard)
-            {
-                Directory.Delete(sdCard, true);
-            }
+            temporaryFolders.Add(Directory.CreateTempSubdirectory(prefix).FullName);
+            return temporaryFolders[^1];
+        }
+
+        /// <summary>
+        /// Deletes the folders that the stand-in made.
+        /// </summary>
+        private void DeleteTemporaryFolders()
+        {
+            temporaryFolders.ForEach(folder => Directory.Delete(folder, true));
         }
     }
 }

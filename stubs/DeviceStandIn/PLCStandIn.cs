@@ -130,7 +130,7 @@ namespace DeviceStandIn
         public void Dispose()
         {
             listener?.Stop();
-            DeleteTemporarySDCard();
+            DeleteTemporaryFolders();
         }
 
         /// <summary>
