@@ -131,7 +131,7 @@ namespace DeviceStandIn
         public void Dispose()
         {
             listener?.Stop();
-            DeleteTemporarySDCard();
+            DeleteTemporaryFolders();
         }
 
         /// <summary>
