@@ -1,12 +1,11 @@
 using System;
-using System.Collections.Generic;
 
 namespace Communications
 {
     /// <summary>
     /// Maintenance protocol of the FC6A MicroSmart.
     /// </summary>
-    class FC6AProtocol : PLCProtocol
+    class FC6AProtocol : FT1AProtocol
     {
         /// <summary>
         /// The only system files of the web pages that WriteHTMLData writes.
@@ -16,53 +15,13 @@ namespace Communications
         /// <summary>
         /// The FT1A's data types, and the FC6A book operand types, which go in the same 4-digit operand field as inputs, outputs and data registers.
         /// </summary>
-        private static readonly Dictionary<OperandTypeReadWrite1Bit, DataTypeReadWrite1Bit> BitDataTypes = new Dictionary<OperandTypeReadWrite1Bit, DataTypeReadWrite1Bit>(FT1AProtocol.BitDataTypes)
+        public FC6AProtocol()
         {
-            { OperandTypeReadWrite1Bit.InputsFC6ABook, DataTypeReadWrite1Bit.Inputs },
-            { OperandTypeReadWrite1Bit.OutputsFC6ABook, DataTypeReadWrite1Bit.Outputs }
-        };
-
-        private static readonly Dictionary<OperandTypeReadWriteNBytes, DataTypeReadWriteNBytes> BytesDataTypes = new Dictionary<OperandTypeReadWriteNBytes, DataTypeReadWriteNBytes>(FT1AProtocol.BytesDataTypes)
-        {
-            { OperandTypeReadWriteNBytes.InputsFC6ABook, DataTypeReadWriteNBytes.Inputs },
-            { OperandTypeReadWriteNBytes.OutputsFC6ABook, DataTypeReadWriteNBytes.Outputs },
-            { OperandTypeReadWriteNBytes.DataRegisterFC6ABook, DataTypeReadWriteNBytes.DataRegistersFT1A }
-        };
-
-        public override ResultCode Write1Bit(OperandTypeReadWrite1Bit operandType, int operandNo, bool writeBit)
-        {
-            return BitDataTypes.TryGetValue(operandType, out DataTypeReadWrite1Bit dataType) ? Write1Bit(dataType, operandNo, writeBit) : ResultCode.ArgumentError;
-        }
-
-        public override ResultCode Read1Bit(OperandTypeReadWrite1Bit operandType, int operandNo, ref bool readBit)
-        {
-            return BitDataTypes.TryGetValue(operandType, out DataTypeReadWrite1Bit dataType) ? Read1Bit(dataType, operandNo, ref readBit) : ResultCode.ArgumentError;
-        }
-
-        public override ResultCode WriteNBytes(OperandTypeReadWriteNBytes operandType, int operandNo, byte[] writeData)
-        {
-            return BytesDataTypes.TryGetValue(operandType, out DataTypeReadWriteNBytes dataType) ? WriteNBytes(dataType, operandNo, writeData) : ResultCode.ArgumentError;
-        }
-
-        public override ResultCode ReadNBytes(OperandTypeReadWriteNBytes operandType, int operandNo, ref byte[] readData)
-        {
-            return BytesDataTypes.TryGetValue(operandType, out DataTypeReadWriteNBytes dataType) ? ReadNBytes(dataType, operandNo, ref readData) : ResultCode.ArgumentError;
-        }
-
-        /// <summary>
-        /// Reads the user program, 2 hex characters a byte; there is no binary transfer.
-        /// </summary>
-        public override ResultCode ReadUserProgram(TransferMode transferMode, PLCType plcType, string saveUserProgramFilePath, Action<int> progress = null)
-        {
-            return transferMode == TransferMode.Binary ? ResultCode.ArgumentError : ReadUserProgram(DataTypeReadWriteUserProgram.ASCIIFormatFT1AFT6A, plcType, saveUserProgramFilePath, progress);
-        }
-
-        /// <summary>
-        /// Writes the user program, 2 hex characters a byte; there is no binary transfer.
-        /// </summary>
-        public override ResultCode WriteUserProgram(TransferMode transferMode, PLCType plcType, string writeUserProgramFilePath, Action<int> progress = null)
-        {
-            return transferMode == TransferMode.Binary ? ResultCode.ArgumentError : WriteUserProgram(DataTypeReadWriteUserProgram.ASCIIFormatFT1AFT6A, plcType, writeUserProgramFilePath, progress);
+            BitDataTypes.Add(OperandTypeReadWrite1Bit.InputsFC6ABook, DataTypeReadWrite1Bit.Inputs);
+            BitDataTypes.Add(OperandTypeReadWrite1Bit.OutputsFC6ABook, DataTypeReadWrite1Bit.Outputs);
+            BytesDataTypes.Add(OperandTypeReadWriteNBytes.InputsFC6ABook, DataTypeReadWriteNBytes.Inputs);
+            BytesDataTypes.Add(OperandTypeReadWriteNBytes.OutputsFC6ABook, DataTypeReadWriteNBytes.Outputs);
+            BytesDataTypes.Add(OperandTypeReadWriteNBytes.DataRegisterFC6ABook, DataTypeReadWriteNBytes.DataRegistersFT1A);
         }
 
         /// <summary>

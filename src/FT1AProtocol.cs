@@ -11,7 +11,7 @@ namespace Communications
         /// <summary>
         /// Data type of each operand type of 1-bit reads and writes (forced outputs are written as outputs, as FC5ABookProtocol does).
         /// </summary>
-        internal static readonly Dictionary<OperandTypeReadWrite1Bit, DataTypeReadWrite1Bit> BitDataTypes = new Dictionary<OperandTypeReadWrite1Bit, DataTypeReadWrite1Bit>
+        protected readonly Dictionary<OperandTypeReadWrite1Bit, DataTypeReadWrite1Bit> BitDataTypes = new Dictionary<OperandTypeReadWrite1Bit, DataTypeReadWrite1Bit>
         {
             { OperandTypeReadWrite1Bit.Inputs, DataTypeReadWrite1Bit.Inputs },
             { OperandTypeReadWrite1Bit.Outputs, DataTypeReadWrite1Bit.Outputs },
@@ -26,7 +26,7 @@ namespace Communications
         /// <summary>
         /// Data type of each operand type of N-byte reads and writes (the FT1A has no extra data registers of the FC5A).
         /// </summary>
-        internal static readonly Dictionary<OperandTypeReadWriteNBytes, DataTypeReadWriteNBytes> BytesDataTypes = new Dictionary<OperandTypeReadWriteNBytes, DataTypeReadWriteNBytes>
+        protected readonly Dictionary<OperandTypeReadWriteNBytes, DataTypeReadWriteNBytes> BytesDataTypes = new Dictionary<OperandTypeReadWriteNBytes, DataTypeReadWriteNBytes>
         {
             { OperandTypeReadWriteNBytes.Inputs, DataTypeReadWriteNBytes.Inputs },
             { OperandTypeReadWriteNBytes.Outputs, DataTypeReadWriteNBytes.Outputs },
