@@ -51,24 +51,8 @@ namespace DeviceStandIn
         /// </summary>
         public void Start(int port = 0)
         {
-            listener = new TcpListener(IPAddress.Loopback, port);
-            listener.Start();
+            listener = Program.Listen(port, Serve);
             Port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            new Thread(() =>
-            {
-                try
-                {
-                    while (true)
-                    {
-                        TcpClient client = listener.AcceptTcpClient();
-                        new Thread(() => Serve(client)) { IsBackground = true }.Start();
-                    }
-                }
-                catch (Exception)
-                {
-                    // Stopped.
-                }
-            }) { IsBackground = true }.Start();
         }
 
         public void Dispose()

@@ -108,24 +108,8 @@ namespace DeviceStandIn
         /// </summary>
         public void Start()
         {
-            listener = new TcpListener(IPAddress.Loopback, Port);
-            listener.Start();
+            listener = DeviceStandIn.Program.Listen(Port, client => { using (client) { Serve(client.GetStream()); } });
             Port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            new Thread(() =>
-            {
-                try
-                {
-                    while (true)
-                    {
-                        TcpClient client = listener.AcceptTcpClient();
-                        new Thread(() => { using (client) { Serve(client.GetStream()); } }) { IsBackground = true }.Start();
-                    }
-                }
-                catch (Exception)
-                {
-                    // Stopped.
-                }
-            }) { IsBackground = true }.Start();
         }
 
         public void Dispose()
