@@ -44,7 +44,7 @@ namespace Communications
         /// <summary>
         /// Data type characters of 1-bit reads and writes.
         /// </summary>
-        internal enum DataTypeReadWrite1Bit
+        protected enum DataTypeReadWrite1Bit
         {
             Inputs = 'x',
             Outputs = 'y',
@@ -58,7 +58,7 @@ namespace Communications
         /// <summary>
         /// Data type characters of N-byte reads and writes.
         /// </summary>
-        internal enum DataTypeReadWriteNBytes
+        protected enum DataTypeReadWriteNBytes
         {
             Inputs = 'X',
             Outputs = 'Y',
