@@ -284,7 +284,7 @@ namespace Communications
         }
 
         /// <summary>
-        /// RFCOMM address of a Bluetooth device (sockaddr_bth on Windows, sockaddr_rc elsewhere), channel 1 (serial port profile).
+        /// RFCOMM address of a Bluetooth device (Windows' SOCKADDR_BTH), channel 1 (serial port profile).
         /// </summary>
         private class BluetoothEndPoint : EndPoint
         {
@@ -295,39 +295,25 @@ namespace Communications
                 string[] parts = macAddress.Split(':', '-');
                 for (int i = 0; i < 6; i++)
                 {
-                    // Least significant byte first, as both socket addresses hold it.
+                    // Least significant byte first, as SOCKADDR_BTH holds it.
                     address[i] = Convert.ToByte(parts[5 - i], 16);
                 }
             }
 
             public override AddressFamily AddressFamily
             {
-                get { return (AddressFamily)(OperatingSystem.IsWindows() ? 32 : 31); }
+                get { return (AddressFamily)32; }
             }
 
             public override SocketAddress Serialize()
             {
-                SocketAddress socketAddress;
-                if (OperatingSystem.IsWindows())
+                // family(2) + address(8) + service class GUID(16) + port(4), packed to 1 byte
+                SocketAddress socketAddress = new SocketAddress(AddressFamily, 30);
+                for (int i = 0; i < 6; i++)
                 {
-                    // family(2) + pad(6) + address(8) + service class GUID(16) + port(4)
-                    socketAddress = new SocketAddress(AddressFamily, 36);
-                    for (int i = 0; i < 6; i++)
-                    {
-                        socketAddress[8 + i] = address[i];
-                    }
-                    socketAddress[32] = 1;
+                    socketAddress[2 + i] = address[i];
                 }
-                else
-                {
-                    // family(2) + address(6) + channel(1)
-                    socketAddress = new SocketAddress(AddressFamily, 10);
-                    for (int i = 0; i < 6; i++)
-                    {
-                        socketAddress[2 + i] = address[i];
-                    }
-                    socketAddress[8] = 1;
-                }
+                socketAddress[26] = 1;
                 return socketAddress;
             }
 
