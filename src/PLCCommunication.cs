@@ -4047,7 +4047,42 @@ namespace Communications
         public ResultCode GetIpAddressList(out List<IpSearchProtocolData> ipSearchProtocolDataList)
         {
             ipSearchProtocolDataList = new List<IpSearchProtocolData>();
+            string ipAddress = null;
+            ushort portNo = 0;
+            int timeout = 0, dlPacketMax = 0, dlInterval = 0;
+            ResultCode result = GetEthernetSetting(ref ipAddress, ref portNo, ref timeout, ref dlPacketMax, ref dlInterval);
+            if (result != ResultCode.Success)
+            {
+                return result;
+            }
 
+            // Each PLC on the maintenance port answers the broadcast; Receive collects the answers until the timeout.
+            EthernetUDPConnection connection = new EthernetUDPConnection { IsBroadcast = true, Port = portNo, ReceviedBufferSize = PLCProtocol.IpSearchReplyLength, Timeout = timeout };
+            byte[] command = PLCProtocol.MakeIpSearchCommand();
+            byte[] buffer = new byte[PLCProtocol.IpSearchReplyLength];
+            result = connection.Open();
+            if (result == ResultCode.Success)
+            {
+                result = connection.Send(command, command.Length);
+            }
+            if (result == ResultCode.Success)
+            {
+                connection.Receive(ref buffer, buffer.Length);
+            }
+            connection.Close();
+            if (result != ResultCode.Success)
+            {
+                return result;
+            }
+
+            foreach (KeyValuePair<string, byte[]> answer in connection.ReceivedDataFromBroadCast)
+            {
+                string macAddress = PLCProtocol.ReadIpSearchReply(answer.Value);
+                if (macAddress != null)
+                {
+                    ipSearchProtocolDataList.Add(new IpSearchProtocolData { IPAdress = answer.Key, MacAddress = macAddress });
+                }
+            }
             return ResultCode.Success;
         }
     }

@@ -263,6 +263,33 @@ namespace Communications
         }
 
         /// <summary>
+        /// Length of an IP search reply: ACK, device number (2), reply code, MAC address (12 hex), BCC and CR.
+        /// </summary>
+        internal const int IpSearchReplyLength = 19;
+
+        /// <summary>
+        /// IP search request to device FF, sent by UDP broadcast. The facts give no search command: "Rn" is chosen here
+        /// (no other request uses it; the PLC stand-in answers it), and its reply's data is the PLC's MAC address as 12 hex characters.
+        /// </summary>
+        internal static byte[] MakeIpSearchCommand()
+        {
+            return MakeRequestCommand(0xFF, '0', 'R', 'n', null);
+        }
+
+        /// <summary>
+        /// The MAC address (XX-XX-XX-XX-XX-XX) of an IP search reply, or null when it is not a good ACK reply.
+        /// </summary>
+        internal static string ReadIpSearchReply(byte[] reply)
+        {
+            if (reply.Length < IpSearchReplyLength || reply[0] != ACK || reply[3] != '0' || reply[IpSearchReplyLength - 1] != CR || !Bcc(reply, 16).SequenceEqual(reply.Skip(16).Take(2)))
+            {
+                return null;
+            }
+            string macAddress = Encoding.ASCII.GetString(reply, 4, 12);
+            return string.Join("-", Enumerable.Range(0, 6).Select(i => macAddress.Substring(i * 2, 2)));
+        }
+
+        /// <summary>
         /// Reads one reply with expectedLength data characters (from receive[4]); receive[3] is the reply code.
         /// An NG reply gives the ResultCode of its code, a NAK reply CommunicationError.
         /// </summary>

@@ -82,7 +82,7 @@ namespace DeviceStandIn
 
         /// <summary>
         /// Options: --port N (default 2101), --type HEX (PLC type byte, default 67), --device N, --version DIGITS (e.g. 240), --revision N,
-        /// --card FOLDER (the SD card; default a fresh temporary folder).
+        /// --card FOLDER (the SD card; default a fresh temporary folder), --mac XX-XX-XX-XX-XX-XX (the IP search reply's MAC address).
         /// </summary>
         public static int Run(string[] args)
         {
@@ -96,6 +96,7 @@ namespace DeviceStandIn
             PLCStandIn plc = new PLCStandIn(Convert.ToByte(Option("--type", "67"), 16), int.Parse(Option("--device", "0")), int.Parse(Option("--version", "100")), int.Parse(Option("--revision", "0")));
             plc.Port = int.Parse(Option("--port", "2101"));
             plc.SDCard = Option("--card", null);
+            plc.MacAddress = Option("--mac", plc.MacAddress);
             plc.Start();
             plc.SetAccess(options);
             Console.WriteLine("PLC stand-in: type {0:X2}, device {1}, listening on 127.0.0.1:{2}, SD card {3}", plc.PLCType, plc.DeviceNo, plc.Port, plc.SDCard);
@@ -104,17 +105,19 @@ namespace DeviceStandIn
         }
 
         /// <summary>
-        /// Listens on 127.0.0.1:Port and serves each connection on its own thread.
+        /// Listens on 127.0.0.1:Port and serves each connection on its own thread; answers the IP search on UDP Port.
         /// </summary>
         public void Start()
         {
             listener = DeviceStandIn.Program.Listen(Port, client => { using (client) { Serve(client.GetStream()); } });
             Port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            StartSearch();
         }
 
         public void Dispose()
         {
             listener?.Stop();
+            search?.Close();
             DeleteTemporaryFolders();
         }
 
@@ -200,6 +203,8 @@ namespace DeviceStandIn
                             return ChangeProtection(data);
                         case "RL":
                             return Login(data);
+                        case "Rn":
+                            return Ack(MacAddress.Replace("-", ""));
                         case "WN":
                             return WriteFirmware(data);
                         case "RP" or "RB" or "Ro":

@@ -1,5 +1,8 @@
+using System.Collections.Generic;
 using System.IO.Ports;
+using System.Net;
 using Communications;
+using DeviceStandIn;
 using Xunit;
 
 namespace Communications.Tests
@@ -42,6 +45,18 @@ namespace Communications.Tests
             int deviceNo = -1;
             plc.GetPLCSetting(ref plcType, ref connectionType, ref deviceNo);
             Assert.Equal((PLCType.FT1A_48, ConnectionType.Bluetooth, 0), (plcType, connectionType, deviceNo));
+        }
+
+        [Fact]
+        public void IpSearchFindsThePLCOnTheEthernetPort()
+        {
+            using PLCStandIn standIn = new PLCStandIn { MacAddress = "00-11-22-AB-CD-EF" };
+            standIn.Start();
+
+            Assert.Equal(ResultCode.Success, PLCProtocolTests.Connect(standIn).GetIpAddressList(out List<IpSearchProtocolData> list));
+            IpSearchProtocolData found = Assert.Single(list);
+            Assert.Equal("00-11-22-AB-CD-EF", found.MacAddress);
+            Assert.True(IPAddress.TryParse(found.IPAdress, out _));
         }
     }
 }
