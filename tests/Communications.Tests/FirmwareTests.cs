@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using DeviceStandIn;
@@ -5,12 +6,19 @@ using Xunit;
 
 namespace Communications.Tests
 {
-    public class FirmwareTests
+    public class FirmwareTests : IDisposable
     {
+        private readonly List<string> images = new List<string>();
+
+        public void Dispose()
+        {
+            images.ForEach(File.Delete);
+        }
+
         /// <summary>
-        /// A temporary image of length bytes whose first two are the version word, high byte first.
+        /// A temporary image of length bytes whose first two are the version word, high byte first, deleted when the test is done.
         /// </summary>
-        private static string Image(ushort version, int length)
+        private string Image(ushort version, int length)
         {
             byte[] image = new byte[length];
             for (int i = 0; i < length; i++)
@@ -19,6 +27,7 @@ namespace Communications.Tests
             }
             (image[0], image[1]) = ((byte)(version >> 8), (byte)version);
             string path = Path.GetTempFileName();
+            images.Add(path);
             File.WriteAllBytes(path, image);
             return path;
         }

@@ -1,4 +1,9 @@
 using System.IO.Ports;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
 using Communications;
 using DeviceStandIn;
 using Xunit;
@@ -49,6 +54,38 @@ namespace Communications.Tests
 
             Assert.Equal(ResultCode.Success, pd.ReadSystemInformation(out PDSystemInfo system));
             Assert.Equal((PDSeriesID.HG1G, "4.35", "1.02"), (system.SeriesID, system.SystemVersion, system.CommunicationSoftwareVer));
+        }
+
+        [Theory]
+        [InlineData("\u0002" + "000" + "01", 1, ResultCode.CommunicationError)] // mode 1, BCC with its last bit turned
+        [InlineData("\u0006" + "002" + "03", 0, ResultCode.ReceivingNGReply)]   // NG 03
+        public void ReadSystemInformationRefusesAWrongBCCAndAnNGReply(string modeReply, int bccError, ResultCode expected)
+        {
+            // A target that answers the mode request (AC) with modeReply and then the system information request (AB) well.
+            using TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            Task.Run(() =>
+            {
+                using TcpClient client = listener.AcceptTcpClient();
+                NetworkStream stream = client.GetStream();
+                byte[] header = new byte[18];
+                void Answer(string reply, int error)
+                {
+                    stream.ReadExactly(header);
+                    stream.ReadExactly(new byte[(header[2] << 8 | header[3]) - 18]);
+                    byte[] frame = Encoding.ASCII.GetBytes(reply + (reply.Aggregate(0, (bcc, c) => bcc ^ c) ^ error).ToString("X2") + "\r");
+                    (header[2], header[3]) = ((byte)((18 + frame.Length) >> 8), (byte)(18 + frame.Length));
+                    stream.Write(header);
+                    stream.Write(frame);
+                }
+                Answer(modeReply, bccError);
+                Answer("\u0002" + "000" + "39" + new string('0', 18) + "0435" + "0102", 0);
+            });
+            PDCommunication pd = new PDCommunication();
+            Assert.Equal(ResultCode.Success, pd.InitializeConnection(ConnectionType.Ethernet));
+            Assert.Equal(ResultCode.Success, pd.SetEthernetSetting("127.0.0.1", (ushort)((IPEndPoint)listener.LocalEndpoint).Port, 1000));
+
+            Assert.Equal(expected, pd.ReadSystemInformation(out _));
         }
 
         [Fact]

@@ -1,5 +1,9 @@
 using System;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
 using DeviceStandIn;
 using Xunit;
 
@@ -106,6 +110,31 @@ namespace Communications.Tests
             Assert.Equal((2, 0x0011, 0x0012), (slaves[0].SlaveCnt, slaves[1].ID, slaves[2].ID));
             Assert.Equal(ResultCode.Success, plc.GetExpansionModuleBluetoothInformation(out ExpansionModuleBluetoothInformation[] bluetooth));
             Assert.Equal((0x0031, 0x0033, 0x0130), (bluetooth[0].ID, bluetooth[2].ID, bluetooth[2].Version));
+        }
+
+        [Fact]
+        public void ReadDeviceDataRefusesAReplyWithAWrongBCC()
+        {
+            // ACK, device "FF", code '0', the two words, then the BCC with its last bit turned.
+            string reply = "\u0006" + "FF0" + "1234ABCD";
+            reply += (reply.Aggregate(0, (bcc, c) => bcc ^ c) ^ 1).ToString("X2") + "\r";
+            using TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            Task.Run(() =>
+            {
+                using TcpClient client = listener.AcceptTcpClient();
+                NetworkStream stream = client.GetStream();
+                while (stream.ReadByte() is not ('\r' or -1))
+                {
+                }
+                stream.Write(Encoding.ASCII.GetBytes(reply));
+            });
+            PLCCommunication plc = new PLCCommunication();
+            plc.InitializeConnection(ConnectionType.Ethernet, 0xFF, PLCType.FC6A_C16E);
+            plc.SetEthernetSetting("127.0.0.1", (ushort)((IPEndPoint)listener.LocalEndpoint).Port, 1000, 400, 0);
+
+            Assert.Equal(ResultCode.CommunicationError, plc.ReadDeviceData(OperandTypeReadWriteNBytes.DataRegisters, 100, 4, out byte[] read));
+            Assert.Empty(read);
         }
 
         [Fact]

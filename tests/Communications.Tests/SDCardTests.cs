@@ -78,6 +78,16 @@ namespace Communications.Tests
         }
 
         [Fact]
+        public void CancelEndsAnUploadAndLeavesNoFile()
+        {
+            MakeTree(standIn.SDCard);
+
+            // Cancel ends the transfer after a block, and nothing is written on the PC.
+            Assert.Equal(ResultCode.Cancel, plc.UploadFile(FileFolderType.File, "/tree/a.bin", pc, progress => plc.Cancel()));
+            Assert.False(File.Exists(Path.Combine(pc, "a.bin")));
+        }
+
+        [Fact]
         public void FilesAreRenamedMadeAndDeleted()
         {
             MakeTree(standIn.SDCard);

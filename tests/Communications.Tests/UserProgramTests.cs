@@ -7,8 +7,25 @@ using Xunit;
 
 namespace Communications.Tests
 {
-    public class UserProgramTests
+    public class UserProgramTests : IDisposable
     {
+        private readonly List<string> temporaryFiles = new List<string>();
+
+        public void Dispose()
+        {
+            temporaryFiles.ForEach(File.Delete);
+        }
+
+        /// <summary>
+        /// A temporary file, deleted when the test is done.
+        /// </summary>
+        private string TemporaryFile()
+        {
+            string path = Path.GetTempFileName();
+            temporaryFiles.Add(path);
+            return path;
+        }
+
         private static byte[] Bytes(int count, int seed)
         {
             byte[] bytes = new byte[count];
@@ -17,7 +34,7 @@ namespace Communications.Tests
         }
 
         // A .zld file: version 1 (CRC from byte 2, program at 32) or, with a comment, version 2 (CRC of bytes 8-91, program at 96, comment after it).
-        private static string Zld(ushort zldType, byte[] code, byte[] comment = null)
+        private string Zld(ushort zldType, byte[] code, byte[] comment = null)
         {
             byte[] zld = new byte[(comment == null ? 32 : 96 + comment.Length) + code.Length];
             if (comment == null)
@@ -40,7 +57,7 @@ namespace Communications.Tests
                 code.CopyTo(zld, 96);
                 comment.CopyTo(zld, 96 + code.Length);
             }
-            string path = Path.GetTempFileName();
+            string path = TemporaryFile();
             File.WriteAllBytes(path, zld);
             return path;
         }
@@ -62,7 +79,7 @@ namespace Communications.Tests
             Assert.Equal(code, standIn.Program);
             Assert.Equal(comment, standIn.Comment);
 
-            string uploaded = Path.GetTempFileName();
+            string uploaded = TemporaryFile();
             Assert.Equal(ResultCode.Success, plc.UploadProgram(uploaded, TransferMode.ASCII, false, out _));
             Assert.Equal(code.Concat(comment), File.ReadAllBytes(uploaded).Skip(96));
             Assert.Equal(ResultCode.Success, plc.GetPLCType(uploaded, out PLCType plcType));
@@ -87,7 +104,7 @@ namespace Communications.Tests
             Assert.Equal(ResultCode.Success, Download(plc, Zld(zldType, code)));
             Assert.Equal(code, standIn.Program);
 
-            string uploaded = Path.GetTempFileName();
+            string uploaded = TemporaryFile();
             List<int> progress = new List<int>();
             Assert.Equal(ResultCode.Success, plc.UploadProgram(uploaded, TransferMode.ASCII, false, out _, progress.Add));
             Assert.Equal(code, File.ReadAllBytes(uploaded).Skip(32));
@@ -102,7 +119,7 @@ namespace Communications.Tests
             standIn.Start();
             PLCCommunication plc = PLCProtocolTests.Connect(standIn);
 
-            Assert.Equal(ResultCode.NoProject, plc.UploadProgram(Path.GetTempFileName(), TransferMode.ASCII, false, out _));
+            Assert.Equal(ResultCode.NoProject, plc.UploadProgram(TemporaryFile(), TransferMode.ASCII, false, out _));
             Assert.Equal(ResultCode.Different, Download(plc, Zld(19, Bytes(10, 3), Bytes(10, 4)))); // made for an FC6A_C24E
 
             standIn.Protection = '1';
