@@ -281,7 +281,7 @@ namespace Communications
         /// </summary>
         internal static string ReadIpSearchReply(byte[] reply)
         {
-            if (reply.Length < IpSearchReplyLength || reply[0] != ACK || reply[3] != '0' || reply[IpSearchReplyLength - 1] != CR || !Bcc(reply, 16).SequenceEqual(reply.Skip(16).Take(2)))
+            if (reply[0] != ACK || reply[3] != '0' || !IsWholeFrame(reply))
             {
                 return null;
             }
@@ -349,7 +349,7 @@ namespace Communications
             {
                 return result;
             }
-            if ((receive[0] != ACK && receive[0] != NAK) || receive[receive.Length - 1] != CR || !Bcc(receive, receive.Length - 3).SequenceEqual(receive.Skip(receive.Length - 3).Take(2)))
+            if ((receive[0] != ACK && receive[0] != NAK) || !IsWholeFrame(receive))
             {
                 return ResultCode.CommunicationError;
             }
@@ -383,6 +383,14 @@ namespace Communications
             int received = connection.Receive(ref buffer, count);
             receive = receive.Concat(buffer).ToArray();
             return received == count ? ResultCode.Success : ResultCode.Timeout;
+        }
+
+        /// <summary>
+        /// Whether a reply ends in CR after the BCC of all that comes before.
+        /// </summary>
+        private static bool IsWholeFrame(byte[] receive)
+        {
+            return receive[receive.Length - 1] == CR && Bcc(receive, receive.Length - 3).SequenceEqual(receive.Skip(receive.Length - 3).Take(2));
         }
 
         /// <summary>
