@@ -364,6 +364,7 @@ namespace Communications
             {
                 if (IsBroadcast)
                 {
+                    updSocket.Close();
                     updSocket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
                     localEP = new IPEndPoint(IPAddress.Broadcast, Port);
                     updSocket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Broadcast, 1);
@@ -371,7 +372,8 @@ namespace Communications
                 else
                 {
                     localEP = new IPEndPoint(IPAdress, Port);
-                    udpClient = new UdpClient(localEP);
+                    udpClient = new UdpClient();
+                    udpClient.Connect(localEP);
                 }
             }
             catch
@@ -396,7 +398,10 @@ namespace Communications
             {
                 this.Close();
 
-                this.Open();
+                if (this.Open() != ResultCode.Success)
+                {
+                    return ResultCode.ConnectionError;
+                }
             }
             catch
             {
@@ -410,6 +415,7 @@ namespace Communications
         /// </summary>
         public override ResultCode Close()
         {
+            udpClient?.Close();
             udpClient = null;
             updSocket.Close();
             return ResultCode.Success;
@@ -465,6 +471,7 @@ namespace Communications
                 }
                 else
                 {
+                    udpClient.Client.ReceiveTimeout = timeout;
                     byte[] recvArray = udpClient.Receive(ref localEP);
                     readSize = recvArray.Length;
                     Array.Copy(recvArray, readBuf, recvArray.Length);

@@ -64,6 +64,15 @@ namespace Communications
         /// <returns>Return the execution result (Success succeeded or Failure failed)</returns>
         public ResultCode SetPLCSetting(PLCType plcType, int deviceNo, int? version = null)
         {
+            // Check range 
+            if (deviceNo != 0xFF)
+            {
+                if ((deviceNo < 0) || (247 < deviceNo))
+                {
+                    return ResultCode.ArgumentError;
+                }
+            }
+
             this.PLCType = plcType;
 
             // Save setting values ​​of the communication protocol before changing the communication protocol. (Communication interval and maximum number of communication characters per communication frame)
@@ -131,15 +140,6 @@ namespace Communications
                     break;
                 default:
                     return ResultCode.ArgumentError;
-            }
-
-            // Check range 
-            if (deviceNo != 0xFF)
-            {
-                if ((deviceNo < 0) || (247 < deviceNo))
-                {
-                    return ResultCode.ArgumentError;
-                }
             }
 
             // Protocol settings
@@ -592,8 +592,11 @@ namespace Communications
 
             ResultCode result = ConnectionWrapper(func, retry: true, isConnectedForceKeep: true);
 
-            accessToken = new byte[tempPlcState.AccessToken.Length];
-            Array.Copy(tempPlcState.AccessToken, accessToken, accessToken.Length);
+            accessToken = new byte[tempPlcState.AccessToken?.Length ?? 0];
+            if (tempPlcState.AccessToken != null)
+            {
+                Array.Copy(tempPlcState.AccessToken, accessToken, accessToken.Length);
+            }
 
             return result;
         }
@@ -1062,8 +1065,8 @@ namespace Communications
                         return ret;
                     }
 
-                    // Stop the PLC and keep the result of the stop instruction.
-                    ResultCode stopPLCResult = this.PLCProtocol.OperatePLC(PLCState.RunStopState.Stop, stopTimeout);
+                    // Stop the PLC when asked and keep the result of the stop instruction.
+                    ResultCode stopPLCResult = isStopPLC ? this.PLCProtocol.OperatePLC(PLCState.RunStopState.Stop, stopTimeout) : ResultCode.Success;
 
                     if (isStopPLC)
                     {
@@ -1075,7 +1078,7 @@ namespace Communications
                             }
                         }
 
-                        if (ResultCode.Success != StopPLC(stopTimeout))
+                        if (ResultCode.Success != (stopPLCResult = StopPLC(stopTimeout)))
                         {
                             return stopPLCResult;
                         }
@@ -4034,9 +4037,9 @@ namespace Communications
         {
             EthernetTCPConnection connection = this.Connection as EthernetTCPConnection;
 
-            currentIpAddress = connection.IPAdress;
+            currentIpAddress = connection?.IPAdress;
 
-            return ResultCode.Success;
+            return connection != null ? ResultCode.Success : ResultCode.ArgumentError;
         }
 
         /// <summary>

@@ -1,6 +1,9 @@
 using System.Collections.Generic;
 using System.IO.Ports;
+using System.Linq;
 using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
 using Communications;
 using DeviceStandIn;
 using Xunit;
@@ -30,6 +33,8 @@ namespace Communications.Tests
             Assert.Equal(ResultCode.Success, plc.GetEthernetSetting(ref ip, ref port, ref timeout, ref packetMax, ref interval));
             Assert.Equal((300, 10), (packetMax, interval));
             Assert.Equal(ResultCode.ArgumentError, plc.SetPLCSetting(PLCType.FT1A_24, 248));
+            Assert.Equal(ResultCode.Success, plc.GetEthernetSetting(ref ip, ref port, ref timeout, ref packetMax, ref interval));
+            Assert.Equal((300, 10), (packetMax, interval));
 
             Assert.Equal(ResultCode.Success, plc.InitializeConnection(ConnectionType.Serial, 0));
             Assert.Equal(ResultCode.ArgumentError, plc.SetSerialSetting("", BaudRate.bps9600, DataBits.bit7, Parity.Even, StopBits.One, 500, 300, 10));
@@ -45,6 +50,28 @@ namespace Communications.Tests
             int deviceNo = -1;
             plc.GetPLCSetting(ref plcType, ref connectionType, ref deviceNo);
             Assert.Equal((PLCType.FT1A_48, ConnectionType.Bluetooth, 0), (plcType, connectionType, deviceNo));
+        }
+
+        [Fact]
+        public void UdpLinkSendsToTheDeviceAndGivesUpAfterTheTimeout()
+        {
+            using UdpClient device = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+            // IPAdress is the address as IPEndPoint reads a long: 127.0.0.1.
+            EthernetUDPConnection connection = new EthernetUDPConnection { IPAdress = 0x0100007F, Port = ((IPEndPoint)device.Client.LocalEndPoint).Port, Timeout = 300 };
+            Assert.Equal(ResultCode.Success, connection.Open());
+            Assert.Equal(ResultCode.Success, connection.Send(new byte[] { 1, 2, 3 }, 3));
+            IPEndPoint tool = null;
+            byte[] request = device.Receive(ref tool);
+            device.Send(request.Reverse().ToArray(), 3, tool);
+            byte[] reply = new byte[3];
+            Assert.Equal(3, connection.Receive(ref reply, 3));
+            Assert.Equal(new byte[] { 3, 2, 1 }, reply);
+
+            // The device does not answer.
+            Task<int> unanswered = Task.Run(() => connection.Receive(ref reply, 3));
+            Assert.True(unanswered.Wait(5000));
+            Assert.Equal(0, unanswered.Result);
+            connection.Close();
         }
 
         [Fact]

@@ -145,6 +145,8 @@ namespace Communications.Tests
             standIn.Dispose();
 
             Assert.Equal(ResultCode.ConnectionError, Connect(standIn, timeout: 200).GetPLCState(out _));
+            Assert.Equal(ResultCode.ConnectionError, Connect(standIn, timeout: 200).GetAccessToken(out byte[] token));
+            Assert.Empty(token);
         }
     }
 }

@@ -122,6 +122,12 @@ namespace Communications.Tests
             Assert.Equal(ResultCode.NoProject, plc.UploadProgram(TemporaryFile(), TransferMode.ASCII, false, out _));
             Assert.Equal(ResultCode.Different, Download(plc, Zld(19, Bytes(10, 3), Bytes(10, 4)))); // made for an FC6A_C24E
 
+            // Told not to stop it, the library leaves a running PLC running, and the PLC refuses the program.
+            standIn.Running = true;
+            Assert.Equal(ResultCode.CommunicationError, plc.DownloadProgram(Zld(18, Bytes(10, 3), Bytes(10, 4)), TransferMode.ASCII, false, 1000, false, out _));
+            Assert.True(standIn.Running);
+            Assert.Null(standIn.Program);
+
             standIn.Protection = '1';
             Assert.Equal(ResultCode.Protect, Download(plc, Zld(18, Bytes(10, 3), Bytes(10, 4))));
             Assert.Null(standIn.Program);
