@@ -3,6 +3,7 @@ using System.Threading;
 using System.Xml.Serialization;
 using System.IO.Ports;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Management;
 
@@ -235,18 +236,18 @@ namespace Communications
 
 		public bool IsSupportZNVVersion(PDSeriesID id, string znvVersion, string runtimeVersion)
 		{
-			if (Helper.IsLinuxSeries || decimal.Parse(runtimeVersion) >= 4.63m)
+			if (Helper.IsLinuxSeries || decimal.Parse(runtimeVersion, CultureInfo.InvariantCulture) >= 4.63m)
 			{
 				if (IsKeepC2f(id))
 				{
-					if (decimal.Parse(znvVersion) == 1.000m || decimal.Parse(znvVersion) == 1.002m)
+					if (decimal.Parse(znvVersion, CultureInfo.InvariantCulture) == 1.000m || decimal.Parse(znvVersion, CultureInfo.InvariantCulture) == 1.002m)
 					{
 						return true;
 					}
 				}
 				else
 				{
-					if (decimal.Parse(znvVersion) == 1.001m || decimal.Parse(znvVersion) == 2.001m || decimal.Parse(znvVersion) == 1.003m || decimal.Parse(znvVersion) == 2.003m)
+					if (decimal.Parse(znvVersion, CultureInfo.InvariantCulture) == 1.001m || decimal.Parse(znvVersion, CultureInfo.InvariantCulture) == 2.001m || decimal.Parse(znvVersion, CultureInfo.InvariantCulture) == 1.003m || decimal.Parse(znvVersion, CultureInfo.InvariantCulture) == 2.003m)
 					{
 						return true;
 					}
@@ -289,7 +290,7 @@ namespace Communications
 
 		public bool IsUseReadVersionOfCommunicationDriver(PDSystemInfo system)
 		{
-			if (Convert.ToDecimal(system.SystemVersion) < 4.35m)
+			if (Convert.ToDecimal(system.SystemVersion, CultureInfo.InvariantCulture) < 4.35m)
 			{
 				if (system.SeriesID == PDSeriesID.HG3G || system.SeriesID == PDSeriesID.HG2G_5F || system.SeriesID == PDSeriesID.HG3G_Multimedia)
 					return false;
@@ -360,12 +361,13 @@ namespace Communications
 			Thread.Sleep(1000);
 			if (ResultCode.Success == result)
 			{
+				// Timeout unless the target answers in the requested mode before the loop ends.
+				result = ResultCode.Timeout;
 				while (sw.ElapsedMilliseconds < 200 * 1000)
 				{
 					if (ResultCode.Success == ReConnect())
 					{
-						result = PDProtocol.ReadingMode(out mode);
-						if (ResultCode.Success == result && mode == request)
+						if (ResultCode.Success == PDProtocol.ReadingMode(out mode) && mode == request)
 						{
 							result = ResultCode.Success;
 							break;

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO.Ports;
 
 namespace Communications
@@ -103,7 +104,7 @@ namespace Communications
 		private ResultCode CheckErrorForUnsupportedVersion(PDSystemInfo systemInfo)
 		{
 			decimal version;
-			if (!decimal.TryParse(systemInfo.SystemVersion, out version))
+			if (!decimal.TryParse(systemInfo.SystemVersion, NumberStyles.Number, CultureInfo.InvariantCulture, out version))
 			{
 				return ResultCode.RequriedSystemVersionError;
 			}

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO.Ports;
 using System.Linq;
 using System.Net;
@@ -35,6 +36,7 @@ namespace Communications.Tests
         [InlineData(0x40)] // HG4G, Linux series: user data also through LA
         public void ReadTargetInformationGivesWhatTheTargetHolds(int seriesID)
         {
+            CultureInfo.CurrentCulture = new CultureInfo("fr-FR"); // a comma decimal separator: the versions still read with a dot
             using HGStandIn hg = WithProject(seriesID);
             PDCommunication pd = Connect(hg);
 

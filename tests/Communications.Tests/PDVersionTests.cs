@@ -1,3 +1,4 @@
+using System.Globalization;
 using Communications;
 using Xunit;
 
@@ -6,9 +7,12 @@ namespace Communications.Tests
     [Collection("Operator interface")]
     public class PDVersionTests
     {
-        [Fact]
-        public void ProjectAndDriverVersionRulesFollowTheSeries()
+        [Theory]
+        [InlineData("en-US")]
+        [InlineData("de-DE")] // a comma decimal separator: the versions still read with a dot
+        public void ProjectAndDriverVersionRulesFollowTheSeries(string culture)
         {
+            CultureInfo.CurrentCulture = new CultureInfo(culture);
             PDCommunication pd = new PDCommunication();
             Helper.IsLinuxSeries = false;
 
