@@ -68,6 +68,7 @@ namespace Communications.HGxGPassThrough
             }    
             catch (Exception)
             {
+                encodedData = null;
             }
 
             return encodedData;

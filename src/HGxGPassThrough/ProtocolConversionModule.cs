@@ -656,12 +656,13 @@ namespace Communications.HGxGPassThrough
                 {
                     break;
                 }
+                int receivedCount = firstPacket.Count;
                  firstPacket = RemoveDuplicateDLE(firstPacket);
 
                 returnVal.Add(firstPacket);
              
                 //remove these records from the original list.
-                largePacketData.RemoveRange(0, firstPacket.Count);
+                largePacketData.RemoveRange(0, receivedCount);
             }
             return returnVal;
         }

@@ -22,6 +22,14 @@ namespace Communications.Tests
             Assert.Equal(2, packets.Count);
             Assert.Equal(command, first.Decode(packets[0]));
             Assert.Equal(settings, second.Decode(packets[1]));
+
+            // A doubled DLE taken out of the first packet does not shift the start of the next one.
+            Packet doubledDLE = new Packet(ApplicationDataLayer.Classification.Display, ApplicationDataLayer.ContentID.Maintenance, new byte[] { 0x10, 0x10, 0x41, 0x42, 0x43, 0x44 });
+            stream = new List<byte>(doubledDLE.PacketData);
+            stream.AddRange(second.PacketData);
+            packets = ProtocolConversionModule.BreakIntoPackets(stream);
+            Assert.Equal(2, packets.Count);
+            Assert.Equal(settings, second.Decode(packets[1]));
         }
     }
 }
