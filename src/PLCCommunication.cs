@@ -592,11 +592,7 @@ namespace Communications
 
             ResultCode result = ConnectionWrapper(func, retry: true, isConnectedForceKeep: true);
 
-            accessToken = new byte[tempPlcState.AccessToken?.Length ?? 0];
-            if (tempPlcState.AccessToken != null)
-            {
-                Array.Copy(tempPlcState.AccessToken, accessToken, accessToken.Length);
-            }
+            accessToken = (byte[])tempPlcState.AccessToken?.Clone() ?? new byte[0];
 
             return result;
         }
@@ -1065,11 +1061,11 @@ namespace Communications
                         return ret;
                     }
 
-                    // Stop the PLC when asked and keep the result of the stop instruction.
-                    ResultCode stopPLCResult = isStopPLC ? this.PLCProtocol.OperatePLC(PLCState.RunStopState.Stop, stopTimeout) : ResultCode.Success;
-
                     if (isStopPLC)
                     {
+                        // Stop the PLC; the result of StopPLC below is the one kept.
+                        this.PLCProtocol.OperatePLC(PLCState.RunStopState.Stop, stopTimeout);
+
                         if (keepOutputPLC)
                         {
                             if (ResultCode.Success != this.PLCProtocol.Write1Bit(PLCProtocol.OperandTypeReadWrite1Bit.InternalRelay, 8025, true))
@@ -1078,7 +1074,8 @@ namespace Communications
                             }
                         }
 
-                        if (ResultCode.Success != (stopPLCResult = StopPLC(stopTimeout)))
+                        ResultCode stopPLCResult = StopPLC(stopTimeout);
+                        if (ResultCode.Success != stopPLCResult)
                         {
                             return stopPLCResult;
                         }
