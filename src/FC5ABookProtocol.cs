@@ -34,7 +34,7 @@ namespace Communications
                     break;
 
                 case OperandTypeReadWrite1Bit.ForcedOutputs:
-                    dataType = DataTypeReadWrite1Bit.Outputs;
+                    dataType = DataTypeReadWrite1Bit.ForcedOutputs;
                     break;
 
                 case OperandTypeReadWrite1Bit.EnableDisableForceOutputs:
@@ -79,7 +79,7 @@ namespace Communications
                     break;
 
                 case OperandTypeReadWrite1Bit.ForcedOutputs:
-                    dataType = DataTypeReadWrite1Bit.Outputs;
+                    dataType = DataTypeReadWrite1Bit.ForcedOutputs;
                     break;
 
                 case OperandTypeReadWrite1Bit.EnableDisableForceOutputs:

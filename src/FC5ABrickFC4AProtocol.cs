@@ -38,7 +38,7 @@ namespace Communications
                     break;
 
                 case OperandTypeReadWrite1Bit.ForcedOutputs:
-                    dataType = DataTypeReadWrite1Bit.Outputs;
+                    dataType = DataTypeReadWrite1Bit.ForcedOutputs;
                     break;
 
                 case OperandTypeReadWrite1Bit.EnableDisableForceOutputs:
@@ -83,7 +83,7 @@ namespace Communications
                     break;
 
                 case OperandTypeReadWrite1Bit.ForcedOutputs:
-                    dataType = DataTypeReadWrite1Bit.Outputs;
+                    dataType = DataTypeReadWrite1Bit.ForcedOutputs;
                     break;
 
                 case OperandTypeReadWrite1Bit.EnableDisableForceOutputs:

@@ -9,7 +9,7 @@ namespace Communications
     class FT1AProtocol : PLCProtocol
     {
         /// <summary>
-        /// Data type of each operand type of 1-bit reads and writes (forced outputs are written as outputs, as FC5ABookProtocol does).
+        /// Data type of each operand type of 1-bit reads and writes.
         /// </summary>
         protected readonly Dictionary<OperandTypeReadWrite1Bit, DataTypeReadWrite1Bit> BitDataTypes = new Dictionary<OperandTypeReadWrite1Bit, DataTypeReadWrite1Bit>
         {
@@ -19,7 +19,7 @@ namespace Communications
             { OperandTypeReadWrite1Bit.ShiftRegister, DataTypeReadWrite1Bit.ShiftRegister },
             { OperandTypeReadWrite1Bit.ForcedInputs, DataTypeReadWrite1Bit.ForcedInputs },
             { OperandTypeReadWrite1Bit.EnableDisableForceInputs, DataTypeReadWrite1Bit.EnableDisableForceInputs },
-            { OperandTypeReadWrite1Bit.ForcedOutputs, DataTypeReadWrite1Bit.Outputs },
+            { OperandTypeReadWrite1Bit.ForcedOutputs, DataTypeReadWrite1Bit.ForcedOutputs },
             { OperandTypeReadWrite1Bit.EnableDisableForceOutputs, DataTypeReadWrite1Bit.EnableDisableForceOutputs }
         };
 

@@ -42,7 +42,8 @@ namespace Communications
         }
 
         /// <summary>
-        /// Data type characters of 1-bit reads and writes.
+        /// Data type characters of 1-bit reads and writes. The facts give only x, y, m and r: the forced areas take, as chosen
+        /// here, the lower case of their N-byte characters.
         /// </summary>
         protected enum DataTypeReadWrite1Bit
         {
@@ -52,7 +53,8 @@ namespace Communications
             ShiftRegister = 'r',
             ForcedInputs = 'f',
             EnableDisableForceInputs = 'g',
-            EnableDisableForceOutputs = 'h'
+            ForcedOutputs = 'h',
+            EnableDisableForceOutputs = 'j'
         }
 
         /// <summary>
@@ -178,7 +180,7 @@ namespace Communications
             {
                 File.WriteAllBytes(saveUserProgramPath, dataType == DataTypeReadWriteUserProgram.ASCIIFormat ? Encoding.Latin1.GetBytes(program.ToString()) : Convert.FromHexString(program.ToString()));
             }
-            catch (IOException)
+            catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
             {
                 return ResultCode.FileError;
             }
@@ -196,7 +198,7 @@ namespace Communications
             {
                 data = File.ReadAllBytes(writeUserProgramPath);
             }
-            catch (IOException)
+            catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
             {
                 return ResultCode.FileError;
             }

@@ -1,6 +1,6 @@
 // Stands in for an IDEC PLC (FC4A/FC5A MicroSmart, FT1A SmartAXIS, FC6A) on its maintenance protocol:
 // it answers request frames (ENQ DEV CONT CMD TYPE DATA BCC CR) on TCP 127.0.0.1 from its own state
-// (I/Q/M/R bits, timers, counters, D registers, clock, run/stop, protection). It is not the PLC.
+// (I/Q/M/R bits, forced outputs, timers, counters, D registers, clock, run/stop, protection). It is not the PLC.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -54,8 +54,8 @@ namespace DeviceStandIn
         /// </summary>
         public TimeSpan ClockOffset { get; set; }
 
-        // Bits indexed by operand number (I, Q and M: last digit octal), words by operand number.
-        public readonly bool[] I = new bool[10000], Q = new bool[10000], M = new bool[10000], R = new bool[256];
+        // Bits indexed by operand number (I, Q, forced Q and M: last digit octal), words by operand number.
+        public readonly bool[] I = new bool[10000], Q = new bool[10000], M = new bool[10000], R = new bool[256], ForcedQ = new bool[10000];
         public readonly ushort[] D = new ushort[10000], TimerPreset = new ushort[1024], TimerCurrent = new ushort[1024], CounterPreset = new ushort[512], CounterCurrent = new ushort[512];
 
         private TcpListener listener;
@@ -188,10 +188,10 @@ namespace DeviceStandIn
                             return Ack(D[8029].ToString("X4"));
                         case "RK":
                             return Ack(D[8023].ToString("X4") + D[8024].ToString("X4"));
-                        case "Rx" or "Ry" or "Rm" or "Rr" or "Wx" or "Wy" or "Wm" or "Wr":
+                        case "Rx" or "Ry" or "Rm" or "Rr" or "Rh" or "Wx" or "Wy" or "Wm" or "Wr" or "Wh":
                             return ReadWriteBit(request[4], type, data);
-                        case "RX" or "RY" or "RM" or "RR" or "RT" or "Rt" or "RC" or "Rc" or "RD" or "RW":
-                        case "WX" or "WY" or "WM" or "WR" or "WT" or "Wt" or "WC" or "Wc" or "WD" or "WW":
+                        case "RX" or "RY" or "RM" or "RR" or "RH" or "RT" or "Rt" or "RC" or "Rc" or "RD" or "RW":
+                        case "WX" or "WY" or "WM" or "WR" or "WH" or "WT" or "Wt" or "WC" or "Wc" or "WD" or "WW":
                             return ReadWriteBytes(request[4], type, data);
                         case "FR" or "FU" or "Fu" or "FD" or "FM" or "FC" or "FF":
                             return Storage(type, data);
@@ -240,7 +240,7 @@ namespace DeviceStandIn
         }
 
         /// <summary>
-        /// 1-bit read (reply '0'/'1') or write (operand4 then '0'/'1') of x, y, m, r.
+        /// 1-bit read (reply '0'/'1') or write (operand4 then '0'/'1') of x, y, m, r and h (forced outputs, as the library chooses).
         /// </summary>
         private byte[] ReadWriteBit(char cmd, char type, string data)
         {
@@ -341,6 +341,8 @@ namespace DeviceStandIn
                     return M;
                 case 'R':
                     return R;
+                case 'H':
+                    return ForcedQ;
                 default:
                     return null;
             }
@@ -367,11 +369,11 @@ namespace DeviceStandIn
         }
 
         /// <summary>
-        /// Whether the operand number exists: I, Q and M numbers end in an octal digit.
+        /// Whether the operand number exists: I, Q, forced Q and M numbers end in an octal digit.
         /// </summary>
         private static bool IsOperand(char type, int operand)
         {
-            return "XYMxym".IndexOf(type) < 0 || operand % 10 < 8;
+            return "XYMHxymh".IndexOf(type) < 0 || operand % 10 < 8;
         }
 
         private byte[] Ack(string data)

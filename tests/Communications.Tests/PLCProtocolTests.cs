@@ -79,6 +79,28 @@ namespace Communications.Tests
             Assert.Equal(ResultCode.CommunicationError, plc.ReadDeviceData(OperandTypeReadWriteNBytes.DataRegisters, 9999, 4, out read));
         }
 
+        [Theory]
+        [InlineData(typeof(FC5ABookProtocol))]
+        [InlineData(typeof(FC5ABrickFC4AProtocol))]
+        [InlineData(typeof(FT1AProtocol))]
+        public void AForcedOutputBitIsNotThePlainOutput(Type protocolType)
+        {
+            using PLCStandIn standIn = new PLCStandIn();
+            standIn.Start();
+            EthernetTCPConnection connection = new EthernetTCPConnection { IPAdress = "127.0.0.1", Port = standIn.Port, Timeout = 1000 };
+            Assert.Equal(ResultCode.Success, connection.Open());
+            PLCProtocol protocol = (PLCProtocol)Activator.CreateInstance(protocolType);
+            protocol.Connection = connection;
+
+            Assert.Equal(ResultCode.Success, protocol.Write1Bit(PLCProtocol.OperandTypeReadWrite1Bit.ForcedOutputs, 3, true));
+            Assert.Equal((true, false), (standIn.ForcedQ[3], standIn.Q[3]));
+            standIn.Q[5] = true;
+            bool forced = true;
+            Assert.Equal(ResultCode.Success, protocol.Read1Bit(PLCProtocol.OperandTypeReadWrite1Bit.ForcedOutputs, 5, ref forced));
+            Assert.False(forced);
+            connection.Close();
+        }
+
         [Fact]
         public void PLCInformationComesFromTheStandInRegisters()
         {
