@@ -3829,7 +3829,7 @@ namespace Communications
         {
             if (account != null && account.IsMobileAccess)
             {
-                if ((103 <= (int)plcType) && ((int)plcType <= 109))
+                if ((PLCType.FC6A_C16E <= plcType) && (plcType <= PLCType.FC6A_C40EJ))
                 {
                     int plcVersion, revision;
                     this.GetFirmwareVersion(out plcVersion, out revision);
@@ -3844,7 +3844,7 @@ namespace Communications
                         return ResultCode.AccessControlFWNotSupported;
                     }
                 }
-                else if ((110 <= (int)plcType) && ((int)plcType <= 113))
+                else if ((PLCType.FC6A_D16 <= plcType) && (plcType <= PLCType.FC6B_D32))
                 {
                     // No version check is needed for these types.
                     return this.GetVerifyConnectionAccount(executionType, account);
@@ -3885,7 +3885,7 @@ namespace Communications
                 return true;
             }
 
-            if ((80 <= (int)plcType) && ((int)plcType <= 83))
+            if ((PLCType.FT1A_12 <= plcType) && (plcType <= PLCType.FT1A_48))
             {
                 return true;
             }
@@ -3896,7 +3896,7 @@ namespace Communications
         // Wheter or not supporting access rights to external memory download
         private bool IsSupportExternalMemoryDownloadAccess(PLCType plcType)
         {
-            if ((103 <= (int)plcType) && ((int)plcType <= 113))
+            if ((PLCType.FC6A_C16E <= plcType) && (plcType <= PLCType.FC6B_D32))
             {
                 return true;
             }
@@ -3963,7 +3963,7 @@ namespace Communications
         /// <returns>true: FC6A series, false: Otherwise</returns>
         private bool isFC6A(PLCType plcType)
         {
-            if ((103 <= (int)plcType) && ((int)plcType <= 113))
+            if ((PLCType.FC6A_C16E <= plcType) && (plcType <= PLCType.FC6B_D32))
             {
                 return true;
             }
