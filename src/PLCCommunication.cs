@@ -984,7 +984,7 @@ namespace Communications
                         using (FileStream fs = new FileStream(saveCmtPath, FileMode.Create))
                         using (BinaryWriter bw = new BinaryWriter(fs))
                         {
-                            bw.Write(data.ToArray());
+                            bw.Write(data);
                         }
                     }
                     else
@@ -2398,11 +2398,11 @@ namespace Communications
                 if (BitConverter.IsLittleEndian)
                 {
                     tempGetState = tempGetState.Reverse().ToArray();
-                    strdate = (20).ToString() + BitConverter.ToInt16(tempGetState, 12).ToString("X2") + @"/" + BitConverter.ToInt16(tempGetState, 10).ToString("X2") + @"/" + BitConverter.ToInt16(tempGetState, 8).ToString("X2") + " " + BitConverter.ToInt16(tempGetState, 4).ToString("X2") + ":" + BitConverter.ToInt16(tempGetState, 2).ToString("X2") + ":" + BitConverter.ToInt16(tempGetState, 0).ToString("X2");
+                    strdate = "20" + BitConverter.ToInt16(tempGetState, 12).ToString("X2") + @"/" + BitConverter.ToInt16(tempGetState, 10).ToString("X2") + @"/" + BitConverter.ToInt16(tempGetState, 8).ToString("X2") + " " + BitConverter.ToInt16(tempGetState, 4).ToString("X2") + ":" + BitConverter.ToInt16(tempGetState, 2).ToString("X2") + ":" + BitConverter.ToInt16(tempGetState, 0).ToString("X2");
                 }
                 else
                 {
-                    strdate = (20).ToString() + BitConverter.ToInt16(tempGetState, 0).ToString("X2") + @"/" + BitConverter.ToInt16(tempGetState, 2).ToString("X2") + @"/" + BitConverter.ToInt16(tempGetState, 4).ToString("X2") + " " + BitConverter.ToInt16(tempGetState, 8).ToString("X2") + ":" + BitConverter.ToInt16(tempGetState, 10).ToString("X2") + ":" + BitConverter.ToInt16(tempGetState, 12).ToString("X2");
+                    strdate = "20" + BitConverter.ToInt16(tempGetState, 0).ToString("X2") + @"/" + BitConverter.ToInt16(tempGetState, 2).ToString("X2") + @"/" + BitConverter.ToInt16(tempGetState, 4).ToString("X2") + " " + BitConverter.ToInt16(tempGetState, 8).ToString("X2") + ":" + BitConverter.ToInt16(tempGetState, 10).ToString("X2") + ":" + BitConverter.ToInt16(tempGetState, 12).ToString("X2");
                 }
 
                 if (!DateTime.TryParse(strdate, out tempdate))
@@ -2912,7 +2912,7 @@ namespace Communications
                 if (tempVersion == 1)
                 {
                     // 整合性チェック
-                    if (BitConverter.ToUInt16(data, 0) != CalcCRC(data.ToArray(), 2))
+                    if (BitConverter.ToUInt16(data, 0) != CalcCRC(data, 2))
                     {
                         return ResultCode.FileError;
                     }
@@ -3296,7 +3296,7 @@ namespace Communications
                 }
 
                 // 整合性チェック
-                if (BitConverter.ToUInt16(data, 0) != CalcCRC(data.ToArray(), 2))
+                if (BitConverter.ToUInt16(data, 0) != CalcCRC(data, 2))
                 {
                     return ResultCode.FileError;
                 }
@@ -3563,7 +3563,7 @@ namespace Communications
 
                 // Configuration Zld File Processing
                 List<byte> tempZldHeaderTemp = new List<byte>();
-                tempZldHeaderTemp.AddRange(BitConverter.GetBytes((ushort)ConvertPLCTypePLCToZLD(plcState.PLCType)));    // 2 byte: PLC type (ZLD definition)
+                tempZldHeaderTemp.AddRange(BitConverter.GetBytes(ConvertPLCTypePLCToZLD(plcState.PLCType)));    // 2 byte: PLC type (ZLD definition)
                 int firmVersion, firmRevision;
                 if (ResultCode.Success != this.GetFirmwareVersion(out firmVersion,
                                                                     out firmRevision))
@@ -3573,19 +3573,19 @@ namespace Communications
                 tempZldHeaderTemp.AddRange(BitConverter.GetBytes((ushort)firmVersion));                                  // 2-byte: required system program version.The PLC version when reading is uploaded.
                 tempZldHeaderTemp.AddRange(BitConverter.GetBytes((uint)0));                                              // 4-byte: serial number
                 tempZldHeaderTemp.AddRange(BitConverter.GetBytes((uint)(76 + codeData.Length + commentData.Length)));    // 4-byte: data size (header size 76 + code data length + comment length)
-                tempZldHeaderTemp.AddRange(BitConverter.GetBytes((int)1));                                                       // 4-byte: number of components
-                tempZldHeaderTemp.AddRange(BitConverter.GetBytes((int)96));                                                                 // 4 bytes: Element 0 offset (byte size of the header part)
-                tempZldHeaderTemp.AddRange(BitConverter.GetBytes((int)codeData.Length));                                                                 // 4-byte:Element 0 Size
-                tempZldHeaderTemp.AddRange(BitConverter.GetBytes((ushort)CalcCRC(codeData)));                                                               // 2byte: Element 0 CRC
-                tempZldHeaderTemp.AddRange((new byte[10]));                              // 10-byte: Element 0 Reserved（0x00x10）
-                tempZldHeaderTemp.AddRange(BitConverter.GetBytes((int)1));                                                       // 4-byte: number of components
-                tempZldHeaderTemp.AddRange(BitConverter.GetBytes((int)(96 + codeData.Length)));                                                                 // 4 bytes: Element 1 offset
-                tempZldHeaderTemp.AddRange(BitConverter.GetBytes((int)commentData.Length));                                                                 // 4-byte:Element 1 size
-                tempZldHeaderTemp.AddRange(BitConverter.GetBytes((ushort)CalcCRC(commentData)));                                                               // 2 bytes: Element 1 CRC
-                tempZldHeaderTemp.AddRange((new byte[10]));                              // 10-byte: Element 1 Reserved (0x00x10)
-                tempZldHeaderTemp.AddRange((new byte[6]));                               // 6 bytes: Reserved
-                tempZldHeaderTemp.AddRange((new byte[18]));                              // Reserved 18 bytes
-                tempZldHeaderTemp.AddRange((new byte[4]));                               // 4-byte: number of predefined data assets
+                tempZldHeaderTemp.AddRange(BitConverter.GetBytes(1));                                                       // 4-byte: number of components
+                tempZldHeaderTemp.AddRange(BitConverter.GetBytes(96));                                                                 // 4 bytes: Element 0 offset (byte size of the header part)
+                tempZldHeaderTemp.AddRange(BitConverter.GetBytes(codeData.Length));                                                                 // 4-byte:Element 0 Size
+                tempZldHeaderTemp.AddRange(BitConverter.GetBytes(CalcCRC(codeData)));                                                               // 2byte: Element 0 CRC
+                tempZldHeaderTemp.AddRange(new byte[10]);                              // 10-byte: Element 0 Reserved（0x00x10）
+                tempZldHeaderTemp.AddRange(BitConverter.GetBytes(1));                                                       // 4-byte: number of components
+                tempZldHeaderTemp.AddRange(BitConverter.GetBytes(96 + codeData.Length));                                                                 // 4 bytes: Element 1 offset
+                tempZldHeaderTemp.AddRange(BitConverter.GetBytes(commentData.Length));                                                                 // 4-byte:Element 1 size
+                tempZldHeaderTemp.AddRange(BitConverter.GetBytes(CalcCRC(commentData)));                                                               // 2 bytes: Element 1 CRC
+                tempZldHeaderTemp.AddRange(new byte[10]);                              // 10-byte: Element 1 Reserved (0x00x10)
+                tempZldHeaderTemp.AddRange(new byte[6]);                               // 6 bytes: Reserved
+                tempZldHeaderTemp.AddRange(new byte[18]);                              // Reserved 18 bytes
+                tempZldHeaderTemp.AddRange(new byte[4]);                               // 4-byte: number of predefined data assets
                 tempZldHeaderTemp.AddRange(codeData);
                 tempZldHeaderTemp.AddRange(commentData);
 
@@ -3598,7 +3598,7 @@ namespace Communications
                 using (BinaryWriter bw = new BinaryWriter(fs))
                 {
                     bw.Write(new byte[] { 0xff, 0xff, 0x02, 0x00 });
-                    bw.Write(BitConverter.GetBytes((ushort)crc));
+                    bw.Write(BitConverter.GetBytes(crc));
                     bw.Write(new byte[] { 0x00, 0x00 });
                     bw.Write(tempZldHeaderTemp.ToArray());
                 }
@@ -3640,7 +3640,7 @@ namespace Communications
                 // Configuration Zld File Processing
                 List<byte> tempZLDHeaderSrc = new List<byte>();
                 tempZLDHeaderSrc.AddRange(new byte[] { 0x01, 0x00 });                                                    // 2-byte:version
-                tempZLDHeaderSrc.AddRange(BitConverter.GetBytes((ushort)ConvertPLCTypePLCToZLD(plcState.PLCType)));    // 2-byte:PLC model(Defined in ZLD)
+                tempZLDHeaderSrc.AddRange(BitConverter.GetBytes(ConvertPLCTypePLCToZLD(plcState.PLCType)));    // 2-byte:PLC model(Defined in ZLD)
                 int firmVersion, firmRevision;
                 if (ResultCode.Success != this.GetFirmwareVersion(out firmVersion,
                                                                     out firmRevision))
@@ -3660,7 +3660,7 @@ namespace Communications
                 using (FileStream fs = new FileStream(zldPath, FileMode.Create))
                 using (BinaryWriter bw = new BinaryWriter(fs))
                 {
-                    bw.Write(BitConverter.GetBytes((ushort)tempCrc));
+                    bw.Write(BitConverter.GetBytes(tempCrc));
                     bw.Write(tempZLDHeaderSrc.ToArray());
                 }
             }
