@@ -1452,14 +1452,14 @@ namespace Communications
         // Get file / folder information recursively (decide how many levels are retrieved)
         // false (do not include subfolders): Retrieve files / folders only from the specified route (if it is a file, get that file)
         // true (Include subfolder): Recursively search from the specified route until the end (If it is a file, get that file)
-        private ResultCode RecurGettingFileList(string searchParh, bool includeSubFolder, out List<FileFolderInfo> fileList, int targetDrive = -1)
+        private ResultCode RecurGettingFileList(string searchPath, bool includeSubFolder, out List<FileFolderInfo> fileList, int targetDrive = -1)
         {
             // Temporary file and folder list
             fileList = new List<FileFolderInfo>();
 
             // Get file / folder information directly under the search route
             FileFolderInfo[] tempFileList;
-            ResultCode ret = StorageProtocol.GetFolderAndFileList(searchParh, out tempFileList, targetDrive);
+            ResultCode ret = StorageProtocol.GetFolderAndFileList(searchPath, out tempFileList, targetDrive);
 
             if (ret != ResultCode.Success)
             {
@@ -1481,7 +1481,7 @@ namespace Communications
                     {
                         // Recursively retrieve file information in this folder.
                         List<FileFolderInfo> subFileFolder;
-                        ret = RecurGettingFileList(searchParh + (searchParh.EndsWith("/") ? "" : "/") + tempFileList[loop].Name, includeSubFolder, out subFileFolder, targetDrive);
+                        ret = RecurGettingFileList(searchPath + (searchPath.EndsWith("/") ? "" : "/") + tempFileList[loop].Name, includeSubFolder, out subFileFolder, targetDrive);
                         if (ret != ResultCode.Success)
                         {
                             return ret;
@@ -1503,10 +1503,10 @@ namespace Communications
         // Get file / folder information recursively (decide how many levels are retrieved)
         // Specify how many levels are retrieved
         // When the specified value is 0 In each level, the file and folder information directly under the specified route can be acquired.
-        private ResultCode RecurGettingFileList(string searchParh, int includeSubFolderLevel, out List<FileFolderInfo> fileList, int targetDrive = -1)
+        private ResultCode RecurGettingFileList(string searchPath, int includeSubFolderLevel, out List<FileFolderInfo> fileList, int targetDrive = -1)
         {
             // Get file / folder information directly under the search route
-            ResultCode ret = RecurGettingFileList(searchParh, false, out fileList, targetDrive);
+            ResultCode ret = RecurGettingFileList(searchPath, false, out fileList, targetDrive);
 
             if (ret != ResultCode.Success)
             {
@@ -1524,17 +1524,17 @@ namespace Communications
                 // Get subfolders only
                 if (fileList[i].Type == FileFolderType.Folder && !fileList[i].Name.Equals(".") && !fileList[i].Name.Equals(".."))
                 {
-                    List<FileFolderInfo> sunFolderFileList = new List<FileFolderInfo>();
+                    List<FileFolderInfo> subFolderFileList = new List<FileFolderInfo>();
 
                     // Retrieve folder entities up to the specified level
-                    ret = RecurGettingFileList(searchParh + (searchParh.EndsWith("/") ? "" : "/") + fileList[i].Name, includeSubFolderLevel - 1, out sunFolderFileList, targetDrive);
+                    ret = RecurGettingFileList(searchPath + (searchPath.EndsWith("/") ? "" : "/") + fileList[i].Name, includeSubFolderLevel - 1, out subFolderFileList, targetDrive);
                     if (ret != ResultCode.Success)
                     {
                         return ret;
                     }
 
                     // Record the acquisition result
-                    fileList[i].FileList = sunFolderFileList.ToArray();
+                    fileList[i].FileList = subFolderFileList.ToArray();
                 }
             }
 
@@ -2223,9 +2223,9 @@ namespace Communications
 
             Func<ResultCode> func = () =>
             {
-                byte[] tempVertion = new byte[2];
+                byte[] tempGetVersion = new byte[2];
 
-                result = this.PLCProtocol.ReadNBytes(OperandTypeReadWriteNBytes.DataRegisters, 8283, ref tempVertion);
+                result = this.PLCProtocol.ReadNBytes(OperandTypeReadWriteNBytes.DataRegisters, 8283, ref tempGetVersion);
 
                 if (result != ResultCode.Success)
                 {
@@ -2234,10 +2234,10 @@ namespace Communications
 
                 if (BitConverter.IsLittleEndian)
                 {
-                    tempVertion = tempVertion.Reverse().ToArray();
+                    tempGetVersion = tempGetVersion.Reverse().ToArray();
                 }
 
-                tempVersion = BitConverter.ToUInt16(tempVertion, 0);
+                tempVersion = BitConverter.ToUInt16(tempGetVersion, 0);
 
                 return ResultCode.Success;
             };
