@@ -369,7 +369,7 @@ namespace Communications
         /// <summary>
         /// ProjectVersion
         /// </summary>
-        private string projectVersionValue;
+        private string projectVersion;
 
         /// <summary>
         /// システムソフトのバージョン
@@ -674,16 +674,6 @@ namespace Communications
         {
             get { return znvVersion; }
             set { znvVersion = value; }
-        }
-
-        /// <summary>
-        /// ProjectVersion
-        /// </summary>
-        /// <value>ProjectVersion</value>
-        private string projectVersion
-        {
-            get { return projectVersionValue; }
-            set { projectVersionValue = value; }
         }
 
         /// <summary>
