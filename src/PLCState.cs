@@ -63,10 +63,8 @@ public struct PLCState {
                 UserProgramExecutionErrorCodes =
                     Int32.Parse(System.Text.Encoding.UTF8.GetString(serialData, offset + 17, 2),
                         System.Globalization.NumberStyles.HexNumber);
-                int a = (serialData[offset + 19] == '0') ? 0 : 1;
-                RemoteIoCondition = (RemoteIOCondition)a;
-                int b = (serialData[offset + 20] == '0') ? 0 : 1;
-                Program = (ProgrammingMethod)b;
+                RemoteIoCondition = (serialData[offset + 19] == '0') ? RemoteIOCondition.NotConfigured : RemoteIOCondition.Configured;
+                Program = (serialData[offset + 20] == '0') ? ProgrammingMethod.Ladder : ProgrammingMethod.FBD;
             }
 
 
