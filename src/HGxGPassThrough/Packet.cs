@@ -50,9 +50,8 @@ namespace Communications.HGxGPassThrough
 
             try
             {
-                List<byte> applicationDataLayerPackets = new List<byte>(MaxPacketSize);
+                List<byte> applicationDataLayerPackets = applicationDataLayer.Encode(encodedData,false);
                 List<byte> networkLayerPackets = new List<byte>(MaxPacketSize);
-                applicationDataLayerPackets = applicationDataLayer.Encode(encodedData,false);
                 networkLayerPackets = networkLayer.Encode(networkLayerPackets, false);
                 networkLayerPackets.AddRange(applicationDataLayerPackets);
                 (networkLayer as NetworkLayer).UpdateSizeField(networkLayerPackets);

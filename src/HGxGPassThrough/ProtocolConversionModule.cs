@@ -113,8 +113,8 @@ namespace Communications.HGxGPassThrough
             acCommand.Add(hexData[0]);
             acCommand.Add(hexData[1]);
 
-            UInt32 bbc = CalcBCC(acCommand.ToArray(), 0, acCommand.Count);
-            hexData = Encoding.ASCII.GetBytes(bbc.ToString("X2"));
+            UInt32 bcc = CalcBCC(acCommand.ToArray(), 0, acCommand.Count);
+            hexData = Encoding.ASCII.GetBytes(bcc.ToString("X2"));
             acCommand.Add(hexData[0]);
             acCommand.Add(hexData[1]);
             acCommand.Add(0x0D);
@@ -170,12 +170,12 @@ namespace Communications.HGxGPassThrough
             int iRead = 0;
             byte[] readBuffer = new byte[2];
             bool unsolicitedMessage = connection is EthernetTCPConnection || connection is USBConnection;
-            UInt16 timeout = 0;
+            UInt16 packetLength = 0;
             if (unsolicitedMessage)
             {
                 iRead = 0;
                 readBuffer = new byte[2];
-                timeout = 0;
+                packetLength = 0;
                 //Look for the founding DLE.  The socket is blocked, until we get data, or the socket is closed.           
 
                 if (1 == connection.Receive(ref readBuffer, 1))
@@ -198,7 +198,7 @@ namespace Communications.HGxGPassThrough
                                     data[3] = readBuffer[0];
                                     iRead = 4;
                                     //Get two bytes:  little endian format.  byte 0 is the low byte, and byte 1 is the high byte
-                                    timeout = MakeWord(data[3], data[2]);
+                                    packetLength = MakeWord(data[3], data[2]);
                                 }
                             }
                         }
@@ -211,7 +211,7 @@ namespace Communications.HGxGPassThrough
                 }
 
                 int i;
-                for (i = iRead; i < timeout && i < data.Length; i++)
+                for (i = iRead; i < packetLength && i < data.Length; i++)
                 {
                     if (1 != connection.Receive(ref readBuffer, 1))
                     {
@@ -220,7 +220,7 @@ namespace Communications.HGxGPassThrough
                     else
                     {
                         data[i] = readBuffer[0];
-                        if(readBuffer[0] == 0x10 && i < timeout)
+                        if(readBuffer[0] == 0x10 && i < packetLength)
                         {
                             if (1 == connection.Receive(ref readBuffer, 1) && readBuffer[0] != 0x10 && i + 1 < data.Length)
                             {
@@ -668,16 +668,16 @@ namespace Communications.HGxGPassThrough
         }
         public static byte CalcBCC(byte[] data, int? start = null, int? length = null)
         {
-            byte bbc = 0;
+            byte bcc = 0;
 
             start = start ?? 0;
             length = length ?? data.Length;
             for (int i = start.Value; i < start + length; i++)
             {
-                bbc ^= data[i];
+                bcc ^= data[i];
             }
 
-            return bbc;
+            return bcc;
         }
         public static UInt16 MakeWord(byte lowByte, byte highByte)
         {
