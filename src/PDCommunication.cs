@@ -122,16 +122,16 @@ namespace Communications
 
 		private ResultCode ConnectionWrapper(Func<ResultCode> func, bool retry = false, bool isReconnect = false)
 		{
-			ResultCode? flag = null;
+			ResultCode? openResult = null;
 			lock (thisLock)
 			{
 				try
 				{
 					if (!Connection.IsOpen())
 					{
-						flag = Connection.Open();
-						if (flag != ResultCode.Success)
-							return flag.Value;
+						openResult = Connection.Open();
+						if (openResult != ResultCode.Success)
+							return openResult.Value;
 					}
 
 					if (retry)
@@ -165,7 +165,7 @@ namespace Communications
 				finally
 				{
 					SendStopLFAndLDCommand(); //only LDR, no only return
-					if (flag.HasValue) Connection.Close();
+					if (openResult.HasValue) Connection.Close();
 				}
 			}
 		}
