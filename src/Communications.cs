@@ -339,7 +339,7 @@ namespace Communications
 
         private UdpClient udpClient = new UdpClient();
         IPEndPoint localEP;
-        static Socket updSocket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+        static Socket udpSocket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
         ManualResetEvent ConnectEvent = new ManualResetEvent(false);
         /// <summary>
         /// 接收的buffer大小
@@ -364,10 +364,10 @@ namespace Communications
             {
                 if (IsBroadcast)
                 {
-                    updSocket.Close();
-                    updSocket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+                    udpSocket.Close();
+                    udpSocket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
                     localEP = new IPEndPoint(IPAddress.Broadcast, Port);
-                    updSocket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Broadcast, 1);
+                    udpSocket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Broadcast, 1);
                 }
                 else
                 {
@@ -417,7 +417,7 @@ namespace Communications
         {
             udpClient?.Close();
             udpClient = null;
-            updSocket.Close();
+            udpSocket.Close();
             return ResultCode.Success;
         }
 
@@ -431,7 +431,7 @@ namespace Communications
 
                 if (IsBroadcast)
                 {
-                    updSocket.ReceiveTimeout = timeout;
+                    udpSocket.ReceiveTimeout = timeout;
                     IPEndPoint LocalIpEdp = new IPEndPoint(IPAddress.Any, Port);
                     try
                     {
@@ -442,7 +442,7 @@ namespace Communications
                             {
                                 EndPoint remoteEP = LocalIpEdp;
                                 byte[] readData = new byte[ReceviedBufferSize];
-                                int size = updSocket.ReceiveFrom(readData, ref remoteEP);
+                                int size = udpSocket.ReceiveFrom(readData, ref remoteEP);
                                 if (size > 0)
                                 {
                                     iP = ((IPEndPoint)remoteEP).Address.ToString();
@@ -466,7 +466,7 @@ namespace Communications
                     }
                     finally
                     {
-                        updSocket.Close();
+                        udpSocket.Close();
                     }
                 }
                 else
@@ -499,7 +499,7 @@ namespace Communications
             {
                 if (IsBroadcast)
                 {
-                    updSocket.SendTo(writeBuf, localEP);
+                    udpSocket.SendTo(writeBuf, localEP);
                 }
                 else
                 {

@@ -532,12 +532,12 @@ namespace Communications
             }
 
             // システムプログラムバージョン取得
-            result = ReadPLCSystemProgramVersion(out int systemProgamVsersion);
+            result = ReadPLCSystemProgramVersion(out int systemProgramVersion);
             if (result != ResultCode.Success)
             {
                 return result;
             }
-            if (Int32.TryParse(systemProgamVsersion.ToString("X3"), out systemProgamVsersion) == false)
+            if (Int32.TryParse(systemProgramVersion.ToString("X3"), out systemProgramVersion) == false)
             {
                 return ResultCode.CommunicationError;
             }
@@ -553,7 +553,7 @@ namespace Communications
                 case PLCType.FC5A_C10:
                 case PLCType.FC5A_C16:
                 case PLCType.FC5A_C24:
-                    fixedSize = 240 > systemProgamVsersion ? true : false;
+                    fixedSize = 240 > systemProgramVersion ? true : false;
                     break;
 
                 default:

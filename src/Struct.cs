@@ -1072,10 +1072,10 @@ namespace Communications
                 this.PDCalendar = systemInfoCDC.Calendar;
                 this.ErrorCode = systemInfoCDC.ErrorCode;
                 this.ExecutionError = systemInfoCDC.ExecutionError;
-                var zNVVeriosnSplits = systemInfoCDC.ZNVVersion.Split('.');
+                var zNVVersionSplits = systemInfoCDC.ZNVVersion.Split('.');
 
-                var mid = Int32.Parse(zNVVeriosnSplits[2], System.Globalization.NumberStyles.HexNumber);
-                var bid = Byte.Parse(zNVVeriosnSplits[1], System.Globalization.NumberStyles.HexNumber);
+                var mid = Int32.Parse(zNVVersionSplits[2], System.Globalization.NumberStyles.HexNumber);
+                var bid = Byte.Parse(zNVVersionSplits[1], System.Globalization.NumberStyles.HexNumber);
                 this.ZNVVersion = string.Format("{0:D5}.{1:D3}", mid, bid);
 
                 FTPUtility.Instance.ExternalFolderPath = string.Format("exmem/A/{0}", systemInfoCDC.ExternalFolderPath);
