@@ -2297,12 +2297,12 @@ namespace Communications
         public ResultCode GetScanTime(out int current, out int max)
         {
             ResultCode result;
-            int temp1 = 0;
-            int temp2 = 0;
+            int tempCurrent = 0;
+            int tempMax = 0;
 
             Func<ResultCode> func = () =>
                 {
-                    result = this.PLCProtocol.ReadScanTime(out temp1, out temp2);
+                    result = this.PLCProtocol.ReadScanTime(out tempCurrent, out tempMax);
 
                     if (result != ResultCode.Success)
                     {
@@ -2314,8 +2314,8 @@ namespace Communications
 
             result = ConnectionWrapper(func, retry: true);
 
-            current = temp1;
-            max = temp2;
+            current = tempCurrent;
+            max = tempMax;
 
             return result;
         }
