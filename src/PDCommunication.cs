@@ -238,16 +238,17 @@ namespace Communications
 		{
 			if (Helper.IsLinuxSeries || decimal.Parse(runtimeVersion, CultureInfo.InvariantCulture) >= 4.63m)
 			{
+				decimal version = decimal.Parse(znvVersion, CultureInfo.InvariantCulture);
 				if (IsKeepC2f(id))
 				{
-					if (decimal.Parse(znvVersion, CultureInfo.InvariantCulture) == 1.000m || decimal.Parse(znvVersion, CultureInfo.InvariantCulture) == 1.002m)
+					if (version == 1.000m || version == 1.002m)
 					{
 						return true;
 					}
 				}
 				else
 				{
-					if (decimal.Parse(znvVersion, CultureInfo.InvariantCulture) == 1.001m || decimal.Parse(znvVersion, CultureInfo.InvariantCulture) == 2.001m || decimal.Parse(znvVersion, CultureInfo.InvariantCulture) == 1.003m || decimal.Parse(znvVersion, CultureInfo.InvariantCulture) == 2.003m)
+					if (version == 1.001m || version == 2.001m || version == 1.003m || version == 2.003m)
 					{
 						return true;
 					}
